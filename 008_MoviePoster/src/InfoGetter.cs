@@ -1,0 +1,7 @@
+namespace MoviePoster {
+    class InfoGetter {
+        public InfoGetter() {
+        }
+
+    }
+}
