@@ -363,7 +363,7 @@ namespace fanartTV
         /// <summary>
         /// language is compared in lower case, and an empty language matches every image. With
         /// getall false each category keeps its first match only. With getall true it keeps every
-        /// match, except for movielogo, whose loop does not read getall.
+        /// match.
         /// </summary>
         public MovieData getMovieData(string imdbid, string type, string sort, string language="en", bool getall=false)
         {
@@ -485,9 +485,7 @@ namespace fanartTV
                     {
                         int index = 0;
                         bool found = false;
-                        // This loop does not test getall, so at most one movie logo is returned
-                        // even when getall is true.
-                        while (!found && (index < jFanBaseArray.Count))
+                        while (!found | getall && (index < jFanBaseArray.Count))
                         {
                             try
                             {
@@ -499,9 +497,9 @@ namespace fanartTV
                                     myResponse.movieLogos.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //hdmovielogo
@@ -523,9 +521,9 @@ namespace fanartTV
                                     myResponse.HDMovieLogos.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //hdmovieclearart
@@ -547,9 +545,9 @@ namespace fanartTV
                                     myResponse.HDMovieClearArt.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //moviebackground
@@ -571,9 +569,9 @@ namespace fanartTV
                                     myResponse.MovieBackground.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //moviethumb
@@ -595,9 +593,9 @@ namespace fanartTV
                                     myResponse.MovieThumb.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //moviebanner
@@ -619,9 +617,9 @@ namespace fanartTV
                                     myResponse.MovieBanner.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
                 //movieposter
@@ -643,9 +641,9 @@ namespace fanartTV
                                     myResponse.MoviePoster.Add(myFanBase);
                                     found = true;
                                 }
-                                index++;
                             }
                             catch { }
+                            index++;
                         }//while (!found && (index < jFanBaseArray.Count))
                     }//if (jFanBaseArray.Count > 0)
             }

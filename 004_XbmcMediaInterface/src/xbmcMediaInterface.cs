@@ -414,8 +414,8 @@ namespace XbmcMediaInterface
                     if (activeplayersleepcount > 0)
                     {
                         XBMCRPC.Application.Property.Name[] AppProperties = new XBMCRPC.Application.Property.Name[2];
-                        AppProperties[0] = XBMCRPC.Application.Property.Name.Name;
-                        AppProperties[1] = XBMCRPC.Application.Property.Name.Version;
+                        AppProperties[0] = XBMCRPC.Application.Property.Name.name;
+                        AppProperties[1] = XBMCRPC.Application.Property.Name.version;
                         XBMCRPC.Application.Property.Value appversion = this.xbmcRPCclient.Application.GetProperties(AppProperties).Result;
                         // Only major and minor are kept, e.g. major 19 and minor 4 give "19.4".
                         // The branch tests below run substring checks against this string.
@@ -1454,8 +1454,8 @@ namespace XbmcMediaInterface
                     if (activeplayersleepcount > 0)
                     {
                         XBMCRPC.Application.Property.Name[] AppProperties = new XBMCRPC.Application.Property.Name[2];
-                        AppProperties[0] = XBMCRPC.Application.Property.Name.Name;
-                        AppProperties[1] = XBMCRPC.Application.Property.Name.Version;
+                        AppProperties[0] = XBMCRPC.Application.Property.Name.name;
+                        AppProperties[1] = XBMCRPC.Application.Property.Name.version;
                         XBMCRPC.Application.Property.Value appversion = this.xbmcRPCclient.Application.GetProperties(AppProperties).Result;
                         string xbmcversion = appversion.version.major + "." + appversion.version.minor;
                         System.Console.WriteLine("XBMC Version is: " + xbmcversion.ToString());

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using MPlayer;
-using GCastGUI;
 
 namespace MoviePoster
 {

@@ -10,13 +10,10 @@ using MPlayer.DotNet;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PosterUtilities;
-using PosterUtilities.TheMovieDB;
-using PosterUtilities.TheMovieDB.Objects;
 using RadarrSharp;
 using RadarrSharp.Models;
 using Registration;
 using RssReader;
-using SharedClasses;
 using SonarrSharp;
 using SonarrSharp.Models;
 using xbox360MediaInterface;
@@ -56,18 +53,8 @@ namespace MoviePoster
 {
     public partial class PosterController 
     { 
-        public static LogWriter LogWriter;
-        private NotifyIcon ni;
-        private Queue<PosterDisplayObject> downloadQueue;
-        private string currentPosterImdb;        
-        private Thread autoPlayTrailerThread;		
         public List<displayGroup> DisplayGroups = new List<displayGroup>();                       
-        private HttpParser http;
-        private int downloadsInProgress;
         public bool tempPause = false;
-        public FixedSizedQueue<statusMessage> statusMessages = new FixedSizedQueue<statusMessage>();
-        public PosterDisplayObject display;
-        public Stack<posterListObject> ViewedPosters = new Stack<posterListObject>();
         
 
         public void closeView(IMoviePosterView v)
@@ -77,8 +64,6 @@ namespace MoviePoster
                 d.removeView(v);
             }
         }
-
-        private bool processIR;
 
         private void OnShowSettings(object sender, EventArgs e)
         {
@@ -303,9 +288,9 @@ namespace MoviePoster
 
         private void http_showPoster(object sender, EventArgs e)
         {
-            display = nfo_tools.getPosterDisplayObjectFromCache(((InputEventArgs)e).input);
+            display = nfo_tools.getPosterDisplayObjectFromCache(((InputEventArgs)e).input, true);
             ViewedPosters.Push(new posterListObject(display.imdbid, display.title));
-            updateDisplayFromCache("", display);
+            updateUIfromCache(display, "");
             ThreadStart threadDelegate = new ThreadStart(() => { autoPlayTrailer(display); });
             autoPlayTrailerThread = new Thread(threadDelegate);
             autoPlayTrailerThread.Start();
@@ -313,9 +298,9 @@ namespace MoviePoster
 
         public void showPosterOnDisplayGroup(string imdbid, string displaygroupname)
         {            
-            display = nfo_tools.getPosterDisplayObjectFromCache(imdbid);
+            display = nfo_tools.getPosterDisplayObjectFromCache(imdbid, true);
             ViewedPosters.Push(new posterListObject(display.imdbid, display.title));
-            updateDisplayFromCache(displaygroupname, display);
+            updateUIfromCache(display, displaygroupname);
             ThreadStart threadDelegate = new ThreadStart(() => { autoPlayTrailer(display); });
             autoPlayTrailerThread = new Thread(threadDelegate);
             autoPlayTrailerThread.Start();

@@ -332,17 +332,6 @@ namespace MoviePoster {
             }
         }
 
-        /// <summary>
-        /// async void cannot return exceptions to a caller, so they are swallowed here instead of
-        /// reaching the dispatcher.
-        /// </summary>
-        public async void showNowPlaying() {
-            try {
-                await showNowPlayingAsync();
-            }
-            catch { }
-        }
-
         public void TogglePause() {
             // The saved paused flag decides the direction of the toggle, so it follows the last
             // persisted state.

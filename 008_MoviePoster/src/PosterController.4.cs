@@ -266,14 +266,14 @@ namespace MoviePoster
             foreach (string id in imdbids)
             {
                 CustomLists.disableFromCache(id);
-                blackListedMovies.add(id);
+                blackListedMovies.add(id, true);
             }
         }
 
         public void removeFromBlackList(string imdbid)
         {
             CustomLists.enableFromCache(imdbid);
-            blackListedMovies.remove(imdbid);
+            blackListedMovies.remove(imdbid, true);
         }
 
         private void http_showWebPage(object sender, EventArgs e)
@@ -637,7 +637,7 @@ namespace MoviePoster
                                     int weight = 0;
                                     try
                                     {
-                                        weight = Convert.ToInt32(Math.Ceiling(nfo_tools.getPosterDisplayObjectFromCache(item.posterid).userRating));
+                                        weight = Convert.ToInt32(Math.Ceiling(nfo_tools.getPosterDisplayObjectFromCache(item.posterid, false).userRating));
                                         for (int i = 0; i < weight; i++)
                                         {
                                             temp.Add(item);
@@ -662,7 +662,7 @@ namespace MoviePoster
                             {
                                 if (nfo_tools.isCached(item.posterid))
                                 {
-                                    if (nfo_tools.passesFilterCheck(nfo_tools.getPosterDisplayObjectFromCache(item.posterid)))
+                                    if (nfo_tools.passesFilterCheck(nfo_tools.getPosterDisplayObjectFromCache(item.posterid, false)))
                                     {
                                         posters.Add(item);
                                     }

@@ -15,7 +15,6 @@ using System.Timers;
 using System.Windows;
 using System.Xml.Serialization;
 using WatTmdb.V3;
-using WatTmdb.V3.Objects;
 using Color = System.Drawing.Color;
 namespace MoviePoster
 {
@@ -298,7 +297,7 @@ namespace MoviePoster
             else
             {
                 // A new download is made only when the title is not yet in the local cache. Cached
-                // titles are composed by updateDisplayFromCache instead.
+                // titles are composed by updateUIfromCache instead.
                 if (tmdb != null && !PosterUtilities.nfo_tools.isCached(display.imdbid))
                 {
                     LogWriter.WriteLine("Updating display From themoviedb.org");
@@ -364,7 +363,7 @@ namespace MoviePoster
                 }
                 else
                 {
-                    updateDisplayFromCache(displaygroupname, display);
+                    updateUIfromCache(display, displaygroupname);
                     
                 }
                 result = true;

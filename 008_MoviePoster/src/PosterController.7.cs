@@ -400,7 +400,7 @@ namespace MoviePoster
                                         // screen.
                                         if (PosterUtilities.nfo_tools.isCached(imdb))
                                         {
-                                            MoviePosterCommon.PosterDisplayObject nfoDisplay = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(imdb);
+                                            MoviePosterCommon.PosterDisplayObject nfoDisplay = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(imdb, true);
                                             preparePosterForDisplay(nfoDisplay);
                                             nfoDisplay.header = PosterDisplayHeader.userPoster;
                                             // Clears the view's time text so a stale showtime does
@@ -695,7 +695,7 @@ namespace MoviePoster
                 // on that.
                 if (PosterUtilities.nfo_tools.isCached(display.imdbid))
                 {
-                    PosterDisplayObject cachedDisplayObject = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(display.imdbid);
+                    PosterDisplayObject cachedDisplayObject = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(display.imdbid, true);
                     // A trailer that is not a local file is replaced by the cached one, even when
                     // the cached value is itself empty.
                     if (!File.Exists(display.trailerURL))

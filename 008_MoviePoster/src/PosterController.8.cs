@@ -1,5 +1,6 @@
 using MediaPlayerInterface;
 using MoviePosterCommon;
+using PosterUtilities;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,8 +4,6 @@ using MediaPlayerInterface.MediaPlayerInterface;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
-using MoviePoster.Records;
-using MoviePoster.Settings;
 using MoviePosterCommon;
 using Newtonsoft.Json;
 using PosterUtilities;
@@ -98,7 +96,6 @@ namespace MoviePoster
         private Thread webserverThread;
         private Thread autoPlayTrailerThread;
         public static int mplayertimeout;
-        public List<displayGroup> DisplayGroups;
 
         public static int posterHeight;
         public static int posterWidth;
@@ -110,8 +107,8 @@ namespace MoviePoster
         private bool cachedListDownloading;
         public static string mPlayerLocation;
         public static string mPlayer2Location;
-        private static bool logtofile;
-        private static bool logtoconsole;
+        private static bool logtofile = true;
+        private static bool logtoconsole = true;
         private string previewUrl;
         public static LogWriter LogWriter;
         public Stack<posterListObject> cachedMovies;
@@ -159,7 +156,6 @@ namespace MoviePoster
         private string currentlyplaying = "";
         private int volume;
         private bool mute;
-        public bool tempPause;
         public bool isrunning;
         private static TransitionEffect[][] transitionEffects;
         private static TransitionEffect[][] transitionEffectsSingle;
@@ -178,6 +174,7 @@ namespace MoviePoster
 
         public PosterController()
         {
+            LogWriter = new LogWriter(logtoconsole, logtofile);
             // Underscores in the embedded build date become spaces and line breaks are removed,
             // leaving a single line for the version suffix.
             string builddate = MoviePoster.Properties.Resources.BuildDate.Replace("_", " ").Replace("\r\n", "");
@@ -632,7 +629,7 @@ namespace MoviePoster
                 else { bytes[i] = 0x00; }
             }
 
-            cmd = new UsbHid.USB.Classes.Messaging.CommandMessage(cmd.Command, 0x02, 0x01, 0x00, bytes);
+            cmd = new CommandMessage(cmd.Command, 0x02, 0x01, 0x00, bytes);
             Device.SendMessage(cmd);
         }
 

@@ -5,10 +5,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Microsoft.Win32;
-using PosterController;
 using Registration;
 using static System.Environment;
-using static PosterController.LogWriter;
 
 namespace MoviePoster
 {
@@ -387,7 +385,7 @@ namespace MoviePoster
             {
                 // Failures, including save failures after a Valid or Trial result, are only
                 // logged, and the method returns false.
-                WriteLine("Error saving registration: " + e.Message);
+                PosterController.LogWriter.WriteLine("Error saving registration: " + e.Message);
             }
 
             return result;

@@ -1731,6 +1731,14 @@ namespace MoviePoster
 
         }
 
+        private string GetShortcutTargetFile(string shortcutFilename)
+        {
+            // Opening an existing .lnk through the shell loads it, so TargetPath is the path it
+            // points at.
+            IWshRuntimeLibrary.IWshShell wsh = new IWshRuntimeLibrary.WshShellClass();
+            return ((IWshRuntimeLibrary.IWshShortcut)wsh.CreateShortcut(shortcutFilename)).TargetPath;
+        }
+
 
         private int getNextDisplayGroupID()
         {

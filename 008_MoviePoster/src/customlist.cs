@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using PosterController;
+using static MoviePoster.PosterController;
 using PosterUtilities;
 using MoviePoster.Properties;
 using System.IO;

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using HttpServer;
-using HttpServer.Modules.FileModule;
 using HttpServer.Modules;
 using System.Net.Sockets;
 using System.Windows;

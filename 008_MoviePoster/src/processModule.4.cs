@@ -694,7 +694,7 @@ namespace MoviePoster
             {
                 try
                 {
-                    PosterDisplayObject pdo = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(data.imdbid);
+                    PosterDisplayObject pdo = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(data.imdbid, false);
                     PosterUtilities.nfo_tools.saveExtraArtThumb(pdo);
                     listItem = listItem + "<li class=\"movie\"  id=\"" + data.showtimeguid + "\"  title='" + pdo.title + "' text-align:\"right\" \"><a class=\"title\" href=\"#\"><img class=\"lazy\" data-original=\"/temp/" + pdo.banner + "\" src=\"black.jpg\" height=\"100\" /><div style=\"text-align:right\"> <h3>" + pdo.title + " </h3><p>" + data.showtimeData.ShowtimeText + "</p></div></a><a href='#' class='confirm_delete'>Options</a></li>";
                 }

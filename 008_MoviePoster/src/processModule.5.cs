@@ -783,7 +783,7 @@ namespace MoviePoster
                     // The full image URL is the config base_url plus a size segment plus the file
                     // path. For example, base + "w185" + "/x.jpg" gives the thumbnail and base +
                     // "original" + "/x.jpg" gives the full image.
-                    TmdbConfig config = tmdb.GetConfiguration();
+                    TmdbConfiguration config = tmdb.GetConfiguration();
                     string basePath = config.images.base_url;
                     string imageSize = "w185";
 

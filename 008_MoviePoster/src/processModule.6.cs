@@ -14,8 +14,6 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
-using TheMovieDb;
-using TheMovieDb.Objects;
 
 namespace MoviePoster
 {

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using PosterUtilities;
-using Seatfiller;
-using Xbmc = MediaPlayerInterface.Xbmc;
 using System.Drawing;
 using ShowtimeBox;
 using System.Windows.Threading;
@@ -15,9 +13,7 @@ using Newtonsoft.Json;
 using MoviePosterCommon;
 using System.Windows.Controls;
 using System.Windows;
-using MEPAlertsBox;
 using System.Runtime.CompilerServices;
-using static MoviePoster.subtitleSelector;
 
 namespace MoviePoster
 {

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using MoviePosterCommon;
+using TicketPrinter;
+using Xunit;
+
+namespace Tests.Info
+{
+    public class InfoCardAndEventTests
+    {
+        [Fact]
+        public void InfoCardBindsTitleAndYearOntoTheImage()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ticx_" + Guid.NewGuid());
+            string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "008_MoviePoster", "Templates", "infodisplay_portrait.ticx");
+            ZipFile.ExtractToDirectory(template, Path.Combine(folder, "card"));
+
+            PosterDisplayObject title = new PosterDisplayObject { title = "Alien", year = 1979, tagline = "In space no one can hear you scream." };
+            TicketLayout layout = TicketGenerator.importExsistingLayout(Path.Combine(folder, "card", "layout.xml"));
+            TicketLayout bound = TicketGenerator.bindFields(layout, title, default(DateTime), new TicketPrinter.Settings(), new List<string>());
+            Bitmap image = (Bitmap)TicketGenerator.createTicket(bound, 1, new List<int>());
+
+            Assert.Equal("Alien", bound.elements[0].content);
+            Assert.StartsWith("1979", bound.elements[1].content);
+            Assert.Contains("{title}", layout.elements[0].content);
+            Assert.Equal(layout.width, image.Width);
+            Assert.True(hasInk(image, bound.elements[0].bounds), "the title box stays blank");
+            Assert.True(hasInk(image, bound.elements[1].bounds), "the year box stays blank");
+
+            TicketGenerator.clearTempFiles(folder);
+            Assert.Empty(Directory.GetFileSystemEntries(folder));
+        }
+
+        private static bool hasInk(Bitmap image, Rectangle box)
+        {
+            for (int x = box.Left; x < box.Right; x++)
+                for (int y = box.Top; y < box.Bottom; y++)
+                    if (image.GetPixel(x, y).R > 100) return true;
+            return false;
+        }
+
+        [Fact]
+        public void EventGhostEventReachesTheReceiver()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Task<List<string>> receiver = Task.Run(() =>
+            {
+                List<string> lines = new List<string>();
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    StreamReader reader = new StreamReader(client.GetStream());
+                    StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+                    char[] hello = new char[14];
+                    for (int n = 0; n < hello.Length;) n += reader.Read(hello, n, hello.Length - n);
+                    lines.Add(new string(hello));
+                    writer.WriteLine("12345");
+                    string expected = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("12345:secret"))).Replace("-", "");
+                    lines.Add(reader.ReadLine() == expected ? "hash ok" : "hash wrong");
+                    writer.WriteLine("accept");
+                    string line;
+                    while ((line = reader.ReadLine()) != null && line != "close")
+                        lines.Add(line);
+                }
+                listener.Stop();
+                return lines;
+            });
+
+            EventGhost.NetworkEventHandler.SendEventToNetworkEventReceiver("127.0.0.1", port, "secret", "MoviePoster:TriggerDisplayOn", new string[] { "" });
+
+            Assert.True(receiver.Wait(5000));
+            Assert.Equal(new[] { "quintessence\n\r", "hash ok", "MoviePoster:TriggerDisplayOn" }, receiver.Result);
+        }
+    }
+}
