@@ -1090,7 +1090,7 @@ namespace PlexMediaInterface
                 WebRequest request = WebRequest.Create(imageLocation);
                 try
                 {
-                    Stream s = request.GetResponse().GetResponseStream();
+                    System.IO.Stream s = request.GetResponse().GetResponseStream();
                     if (s != null)
                     {
                         ret = new Bitmap(s);

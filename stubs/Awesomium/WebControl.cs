@@ -8,6 +8,8 @@ using System.Windows.Markup;
 
 namespace Awesomium.Core
 {
+    // Only imported by 008_MoviePoster/src; holds one internal type so that the namespace exists.
+    internal static class Marker { }
 }
 
 namespace Awesomium.Windows.Controls

@@ -67,7 +67,7 @@ namespace JimBobBennett.RestAndRelaxForPlex.Connection
         {
             List<Video> videos = new List<Video>();
             List<Track> tracks = new List<Track>();
-            foreach (PlexServerConnection server in ServerConnections.Cast<PlexServerConnection>())
+            foreach (PlexServerConnection server in _myPlexServerConnections.Concat(_serverConnections.Values).ToList())
             {
                 if (server.ConnectionStatus != ConnectionStatus.Connected)
                     await server.ConnectAsync().ConfigureAwait(false);

@@ -71,18 +71,15 @@ namespace MPlayer.DotNet
             info.CreateNoWindow = true;
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
-            info.RedirectStandardError = true;
 
             Process p = new Process();
             p.StartInfo = info;
             p.EnableRaisingEvents = true;
             p.OutputDataReceived += (s, e) => ReadOutput(e.Data);
-            p.ErrorDataReceived += (s, e) => { };
             p.Exited += (s, e) => EndOfStream?.Invoke(this, EventArgs.Empty);
             p.Start();
             process = p;
             p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
 
             if (timeout > 0)
             {
@@ -212,6 +209,11 @@ namespace MPlayer.DotNet
             }
             catch (InvalidOperationException)
             {
+                // already ended
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // already ending
             }
         }
     }

@@ -18,11 +18,11 @@ namespace XBMCRPC
     {
         static readonly HttpClient http = new HttpClient();
         static readonly object logLock = new object();
-        static readonly JsonSerializerSettings settings = new JsonSerializerSettings
+        static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore,
             Converters = { new StringEnumConverter() }
-        };
+        });
         readonly string baseUri;
         readonly AuthenticationHeaderValue auth;
         int requestId;
@@ -61,7 +61,7 @@ namespace XBMCRPC
         {
             var request = new JObject { ["jsonrpc"] = "2.0", ["method"] = method, ["id"] = Interlocked.Increment(ref requestId) };
             if (parameters != null)
-                request["params"] = JObject.FromObject(parameters, JsonSerializer.Create(settings));
+                request["params"] = JObject.FromObject(parameters, serializer);
             for (int attempt = 0; ; attempt++)
             {
                 try
@@ -72,7 +72,7 @@ namespace XBMCRPC
                     if (response["error"] != null)
                         throw new InvalidOperationException(method + ": " + response["error"]["message"]);
                     JToken result = response["result"];
-                    return result == null || result.Type == JTokenType.Null ? default(T) : result.ToObject<T>(JsonSerializer.Create(settings));
+                    return result == null || result.Type == JTokenType.Null ? default(T) : result.ToObject<T>(serializer);
                 }
                 catch (Exception ex) when (attempt < retryCount)
                 {

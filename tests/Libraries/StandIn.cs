@@ -42,8 +42,8 @@ namespace Tests.Libraries
             listener.Start();
             new Thread(() => { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)).Start(); } }) { IsBackground = true }.Start();
             string proxy = "http://127.0.0.1:" + Port;
-            // Mono's WebClient takes the proxy from http_proxy once per process; its HttpClient
-            // (Octokit) reads HTTPS_PROXY for each new handler.
+            // Mono's WebClient reads http_proxy only once per process (maybe before now), so its
+            // default proxy is set directly; its HttpClient (Octokit) reads HTTPS_PROXY per handler.
             WebRequest.DefaultWebProxy = new WebProxy(proxy);
             Environment.SetEnvironmentVariable("HTTPS_PROXY", proxy);
             Environment.SetEnvironmentVariable("NO_PROXY", "127.0.0.1,localhost");

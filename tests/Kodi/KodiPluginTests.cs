@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using MediaPlayerInterface;
+using MoviePosterCommon;
+using Newtonsoft.Json.Linq;
+using XbmcMediaInterface;
+using Xunit;
+
+namespace Tests.Kodi
+{
+    // The Kodi plug-in as the host drives it, against KodiStandIn. One class: the plug-in keeps its
+    // connection settings in a static, so these tests must not run side by side. The stand-ins stay
+    // up: stopListening leaves the plug-in's notification thread running, and without its Kodi that
+    // thread retries the connection without pause.
+    public class KodiPluginTests
+    {
+        readonly KodiStandIn kodi = new KodiStandIn();
+        readonly xbmcMediaInterface plugin = new xbmcMediaInterface();
+
+        public KodiPluginTests()
+        {
+            kodi.Movies.Add(JObject.Parse("{\"movieid\":7,\"label\":\"Alien\",\"title\":\"Alien\",\"file\":\"/films/Alien.mkv\",\"imdbnumber\":\"tt0078748\",\"uniqueid\":{\"imdb\":\"tt0078748\"},\"mpaa\":\"R\",\"genre\":[\"Horror\"],\"runtime\":7020,\"thumbnail\":\"image://a.jpg/\",\"fanart\":\"image://b.jpg/\",\"art\":{\"poster\":\"image://a.jpg/\",\"fanart\":\"image://b.jpg/\"},\"streamdetails\":{\"audio\":[{\"channels\":6,\"codec\":\"dts\"}],\"video\":[{\"aspect\":2.35,\"codec\":\"h264\",\"duration\":7020,\"height\":1080}]}}"));
+            kodi.Movies.Add(JObject.Parse("{\"movieid\":8,\"label\":\"Brazil\",\"title\":\"Brazil\",\"uniqueid\":{\"imdb\":\"tt0088846\"}}"));
+            kodi.Movies.Add(JObject.Parse("{\"movieid\":9,\"label\":\"Home video\",\"title\":\"Home video\",\"uniqueid\":{}}"));
+        }
+
+        // PosterController.importMediaPlayerPlugins: settings folder, config.xml, loadSettings, InitInterface.
+        void connect(bool uselibrary = false)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "kodi_" + Guid.NewGuid());
+            plugin.setPluginConfigLocation(root, 0);
+            string settings = string.Concat(new[] { "active", "True", "serveraddress", "127.0.0.1", "httpport", kodi.HttpPort.ToString(), "jsonport", kodi.JsonPort.ToString(),
+                "username", "kodi", "password", "secret", "uselibrary", uselibrary.ToString(), "onlyrecent", "False" }
+                .Select((v, i) => i % 2 == 0 ? "<setting><settingname>" + v + "</settingname>" : "<settingdata>" + v + "</settingdata></setting>"));
+            File.WriteAllText(Path.Combine(Directory.GetDirectories(root).Single(), "config.xml"), "<settings>" + settings + "</settings>");
+            plugin.loadSettings();
+            Assert.True(plugin.InitInterface());
+        }
+
+        static void waitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void ConnectsAndReportsTheHostAndItsNotifications()
+        {
+            connectionStatusEventArgs status = null;
+            int started = 0;
+            plugin.mediaPlayerConnectionStatusChanged += (s, e) => { if (((connectionStatusEventArgs)e).isConnected) status = (connectionStatusEventArgs)e; };
+            plugin.PlaybackStarted += (s, e) => Interlocked.Increment(ref started);
+            connect();
+            plugin.startListening();
+            try
+            {
+                waitFor(() => status != null);
+                Assert.Equal("Kodi 19.4 stable", status.connectedHostProperties);
+                Assert.Equal("127.0.0.1", status.ipAddress);
+                kodi.Notify("Player.OnPlay");
+                waitFor(() => started == 1);
+            }
+            finally
+            {
+                plugin.stopListening();
+            }
+        }
+
+        [Fact]
+        public void NowPlayingIsBuiltFromTheLibraryMovie()
+        {
+            kodi.PlayingMovieId = 7;
+            kodi.Labels["VideoPlayer.VideoResolution"] = "1080";
+            connect();
+            Assert.Equal(playbackStatus.PLAYING, plugin.getPlaybackStatus());
+            PosterDisplayObject now = plugin.getNowPlaying();
+            Assert.Equal("Alien", now.title);
+            Assert.Equal("tt0078748", now.imdbid);
+            Assert.Equal("/films/Alien.mkv", now.filename);
+            Assert.Equal("image://a.jpg/", now.thumbnail);
+            Assert.Equal("dts", now.audioCodec);
+            Assert.Equal("1080", now.resolution);
+        }
+
+        [Fact]
+        public void ProgressComesFromThePlayerTimeLabels()
+        {
+            kodi.PlayingMovieId = 7;
+            kodi.Labels["Player.Time"] = "00:45:00";
+            kodi.Labels["Player.Duration"] = "01:30:00";
+            kodi.Labels["Player.FinishTime"] = "23:15";
+            kodi.Labels["Player.Filenameandpath"] = "/films/Alien.mkv";
+            connect();
+            playerProgress progress = plugin.getPlayerProgress().Result;
+            Assert.Equal(50, progress.progress, 6);
+            Assert.Equal("/films/Alien.mkv", progress.file);
+            Assert.Equal(new TimeSpan(23, 15, 0), progress.finishTime.TimeOfDay);
+            Assert.InRange((DateTime.Now - progress.startTime).TotalMinutes, 44.9, 46);
+        }
+
+        [Fact]
+        public void LibraryListsMoviesWithAnImdbId()
+        {
+            connect(uselibrary: true);
+            var posters = plugin.getPosterLibrary();
+            Assert.Equal(new[] { "tt0078748", "tt0088846" }, posters.Select(p => p.posterid));
+            Assert.Equal(new[] { "Alien", "Brazil" }, posters.Select(p => p.title));
+            Assert.All(posters, p => Assert.Equal("Plugin_KODI", p.source));
+        }
+
+        [Fact]
+        public void NoActivePlayerMeansStopped()
+        {
+            int stopped = 0;
+            plugin.PlaybackStopped += (s, e) => stopped++;
+            connect();
+            Assert.Equal(playbackStatus.STOPPED, plugin.getPlaybackStatus());
+            plugin.getNowPlayingArtwork();
+            Assert.Equal(1, stopped);
+        }
+    }
+}
