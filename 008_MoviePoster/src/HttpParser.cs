@@ -112,6 +112,7 @@ namespace MoviePoster {
               pm.cachePoster += processmodule_cachePoster;
               pm.showGame += processmodule_showGame;
               pm.copyPoster += processmodule_copyPoster;
+              pm.selectCustomList += processmodule_selectCustomList;
               fileModule1.Resources.Add(new HttpServer.Resources.FileResources("/", locations.webTempRoot));
               fileModule1.Resources.Add(new HttpServer.Resources.FileResources("/temp", locations.webTempRoot));
 

@@ -206,6 +206,7 @@ namespace MoviePoster
             locations.setCacheLocations();
             locations.setSystemLocations();
             locations.setYtdlLocations();
+            mPlayerLocation = locations.defaultYtdlPath + "\\";
 
             locations.setThemeLocation();
             locations.setWebTempLocations();

@@ -66,6 +66,9 @@ namespace MoviePosterCommon
 
     public enum PosterDisplayMediaType
     {
+        // The default: a poster read from the cache gets its type from its id when its file names none.
+        UNDEFINED,
+        Unknown = UNDEFINED,
         MOVIE,
         Movie = MOVIE,
         movie = MOVIE,
@@ -80,8 +83,6 @@ namespace MoviePosterCommon
         TRIVIA,
         Trivia = TRIVIA,
         USER_DEFINED,
-        UNDEFINED,
-        Unknown = UNDEFINED,
         Theater,
         Theatre = Theater,
         Upcoming,

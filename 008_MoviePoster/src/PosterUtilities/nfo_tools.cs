@@ -4225,6 +4225,10 @@ namespace PosterUtilities
 
                         if (!foo)
                         {
+                            // Reloaded first: the updates above were saved to the file, and this
+                            // stale copy would overwrite them.
+                            doc.Load(filename);
+                            configNode = doc.SelectSingleNode("displays");
                             XmlNode displaynode = doc.CreateNode(XmlNodeType.Element, "display", null);
 
                             XmlNode displayIdNode = doc.CreateNode(XmlNodeType.Element, "displayid", null);
@@ -4451,6 +4455,10 @@ namespace PosterUtilities
 
                         if (!foo)
                         {
+                            // Reloaded first: the updates above were saved to the file, and this
+                            // stale copy would overwrite them.
+                            doc.Load(filename);
+                            configNode = doc.SelectSingleNode("displaygroups");
                             XmlNode displaygroupnode = doc.CreateNode(XmlNodeType.Element, "group", null);
 
                             XmlNode displaygroupIdNode = doc.CreateNode(XmlNodeType.Element, "displaygroupid", null);
@@ -4964,9 +4972,7 @@ namespace PosterUtilities
 
         private static List<MoviePoster.displayGroupConfig> resetDisplayGroupConfig()
         {
-            // The group file is seeded from defaultDisplayConfig, the same setting used for the
-            // display file.
-            setDefaultFileContent(Path.Combine(MoviePoster.locations.systemLocation, "displaygroupconfig.xml"), MoviePoster.Properties.Settings.Default.defaultDisplayConfig);
+            setDefaultFileContent(Path.Combine(MoviePoster.locations.systemLocation, "displaygroupconfig.xml"), MoviePoster.Properties.Settings.Default.defaultDisplayGroupConfig);
             return getDisplayGroupConfig();
         }
 

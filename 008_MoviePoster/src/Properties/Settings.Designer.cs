@@ -370,7 +370,7 @@ namespace MoviePoster.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("<displays><display><displayid>0</displayid><friendlyname>Display 1</friendlyname><layout>0</layout><xpos>0</xpos><ypos>0</ypos><height>750</height><width>500</width><displaygroupname>0</displaygroupname></display></displays>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("<displays><display><displayid>0</displayid><friendlyname>Display 1</friendlyname><layout>0</layout><xpos>0</xpos><ypos>0</ypos><height>750</height><width>500</width><displaygroupname>0</displaygroupname><rotation>0</rotation><showtrailers>False</showtrailers><startmaximized>False</startmaximized><audiodevice>0</audiodevice><audiodevicename></audiodevicename><monitorid>0</monitorid><onlyshowonmonitor>False</onlyshowonmonitor></display></displays>")]
         public global::System.Xml.XmlDocument defaultDisplayConfig {
             get {
                 return ((global::System.Xml.XmlDocument)(this["defaultDisplayConfig"]));
