@@ -14,7 +14,8 @@ using Xunit;
 
 namespace Tests.Info
 {
-    public class InfoCardAndEventTests
+    // Derives EnvTest for its Settings and the "MoviePoster" collection: the settings are static.
+    public class InfoCardAndEventTests : Tests.MoviePoster.EnvTest
     {
         [Fact]
         public void InfoCardBindsTitleAndYearOntoTheImage()
@@ -75,7 +76,13 @@ namespace Tests.Info
                 return lines;
             });
 
-            EventGhost.NetworkEventHandler.SendEventToNetworkEventReceiver("127.0.0.1", port, "secret", "MoviePoster:TriggerDisplayOn", new string[] { "" });
+            // MPevents.TurnDisplayOn: the display control (serial off, no USB device), then the event.
+            Settings["UseEventGhostControl"] = true;
+            Settings["UseSerialControl"] = false;
+            Settings["EventGhostIP"] = "127.0.0.1";
+            Settings["EventGhostPort"] = port;
+            Settings["EventGhostPassword"] = "secret";
+            Call("MPevents", "TurnDisplayOn");
 
             Assert.True(receiver.Wait(5000));
             Assert.Equal(new[] { "quintessence\n\r", "hash ok", "MoviePoster:TriggerDisplayOn" }, receiver.Result);
