@@ -14,7 +14,7 @@ namespace MoviePosterCommon
         public string tagline;
         public string imdbid;
         public int tmdbid;
-        public object movie; // the source the poster was built from (set by the TMDb constructors)
+        public object movie;
         public string filename;
         public PosterDisplayMediaType type;
         public PosterDisplayHeader header;

@@ -17,9 +17,7 @@ namespace Awesomium.Windows.Controls
     public class WebControl : Control
     {
         public Uri Source { get; set; }
-        public string HTML { get; private set; }
-
-        public void LoadHTML(string html) { HTML = html; }
+        public void LoadHTML(string html) { }
 
         public void ExecuteJavascript(string script) { }
 

@@ -59,11 +59,8 @@ namespace Registration
 
     public class ProductLicenseManager
     {
-        private readonly string publicKey;
-
         public ProductLicenseManager(string publicKey)
         {
-            this.publicKey = publicKey;
         }
 
         public ProductLicense LoadLicense(string productName)

@@ -21,7 +21,7 @@ namespace Tests.Info
         public void InfoCardBindsTitleAndYearOntoTheImage()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ticx_" + Guid.NewGuid());
-            string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "008_MoviePoster", "Templates", "infodisplay_portrait.ticx");
+            string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "infodisplay_portrait.ticx");
             ZipFile.ExtractToDirectory(template, Path.Combine(folder, "card"));
 
             PosterDisplayObject title = new PosterDisplayObject { title = "Alien", year = 1979, tagline = "In space no one can hear you scream." };

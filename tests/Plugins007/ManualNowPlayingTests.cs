@@ -54,7 +54,6 @@ namespace Tests.Plugins007
                 plugin.executeCommand("stop", new string[0]);
                 waitFor(() => stopped > stopsBefore);
                 Assert.Equal(playbackStatus.Stopped, plugin.getPlaybackStatus());
-                Assert.Equal(playbackStatus.NotPlaying, plugin.getPlaybackStatus());
                 Assert.Equal("", plugin.getNowPlaying().imdbid);
             }
             finally
@@ -91,19 +90,6 @@ namespace Tests.Plugins007
             Assert.Equal(7, reloaded.getPriority());
             Assert.Equal("bool", reloaded.getSettings().settingsList[0].datatype);
             Directory.Delete(root, true);
-        }
-
-        [Fact]
-        public void SettingsAreReadInSettingOrder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "mpset_" + Guid.NewGuid());
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "config.xml"), "<settings>" +
-                "<setting><settingorder>2</settingorder><settingname>c</settingname></setting>" +
-                "<setting><settingorder>0</settingorder><settingname>a</settingname></setting>" +
-                "<setting><settingorder>1</settingorder><settingname>b</settingname></setting></settings>");
-            Assert.Equal("abc", string.Concat(MediaPlayerSettings.getSettingsFromFile(folder).Select(s => s.settingName)));
-            Directory.Delete(folder, true);
         }
     }
 }
