@@ -40,7 +40,7 @@ namespace Tests.Libraries
         static void Start()
         {
             listener.Start();
-            new Thread(() => { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)).Start(); } }) { IsBackground = true }.Start();
+            new Thread(() => { while (true) { var c = listener.AcceptTcpClient(); new Thread(() => Serve(c)) { IsBackground = true }.Start(); } }) { IsBackground = true }.Start();
             string proxy = "http://127.0.0.1:" + Port;
             // Mono's WebClient reads http_proxy only once per process (maybe before now), so its
             // default proxy is set directly; its HttpClient (Octokit) reads HTTPS_PROXY per handler.
@@ -70,18 +70,17 @@ namespace Tests.Libraries
 
         static void Serve(TcpClient c)
         {
-            using (c)
+            Stream s = c.GetStream();
             try
             {
-                Stream s = c.GetStream();
                 string[] head = ReadHead(s).Split(' ');
                 string url = head[1];
                 if (head[0] == "CONNECT")
                 {
                     Write(s, "HTTP/1.1 200 Connection established\r\n\r\n");
                     var tls = new SslStream(s);
-                    tls.AuthenticateAsServer(cert);
                     s = tls;
+                    tls.AuthenticateAsServer(cert);
                     url = "https://" + url.Replace(":443", "") + ReadHead(s).Split(' ')[1];
                 }
                 if (!routes.TryGetValue(url, out object answer)) Console.WriteLine("stand-in: no answer for " + url);
@@ -92,6 +91,11 @@ namespace Tests.Libraries
                 s.Flush();
             }
             catch (Exception e) { Console.WriteLine("stand-in: " + e.Message); }
+            finally
+            {
+                s.Dispose();
+                c.Close();
+            }
         }
 
         static void Write(Stream s, string text) => s.Write(Encoding.ASCII.GetBytes(text), 0, text.Length);
