@@ -23,7 +23,7 @@ namespace Tests.Support
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Enable()
         {
-            string folder = Path.Combine(Path.GetDirectoryName(typeof(WpfReferenceMetadata).Assembly.Location), "wpfref");
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpfref");
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => load(Path.Combine(folder, new AssemblyName(args.Name).Name + ".dll"));
             load(Path.Combine(folder, "WindowsBase.dll"));
         }
