@@ -1,5 +1,6 @@
 // Stands in for JimBobBennett.JimLib.Xamarin's Timer: runs a callback again and again at a fixed
 // interval on a thread-pool thread, the next run starting only after the last one has finished.
+// Start and Stop may be called from several threads, and while a run is under way.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,23 +9,34 @@ namespace JimBobBennett.JimLib.Xamarin.Timers
 {
     public class Timer
     {
+        private readonly object gate = new object();
         private System.Threading.Timer timer;
 
         public void Start(TimeSpan interval, Func<Task> tick)
         {
-            Stop();
-            timer = new System.Threading.Timer(async state =>
+            lock (gate)
             {
-                try { await tick().ConfigureAwait(false); }
-                catch { }
-                finally { timer?.Change(interval, Timeout.InfiniteTimeSpan); }
-            }, null, interval, Timeout.InfiniteTimeSpan);
+                Stop();
+                System.Threading.Timer current = null;
+                current = new System.Threading.Timer(async state =>
+                {
+                    try { await tick().ConfigureAwait(false); }
+                    catch { }
+                    lock (gate)
+                        if (timer == current) current.Change(interval, Timeout.InfiniteTimeSpan);
+                }, null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+                timer = current;
+                current.Change(interval, Timeout.InfiniteTimeSpan);
+            }
         }
 
         public void Stop()
         {
-            timer?.Dispose();
-            timer = null;
+            lock (gate)
+            {
+                timer?.Dispose();
+                timer = null;
+            }
         }
     }
 }

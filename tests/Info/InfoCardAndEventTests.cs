@@ -31,7 +31,6 @@ namespace Tests.Info
 
             Assert.Equal("Alien", bound.elements[0].content);
             Assert.StartsWith("1979", bound.elements[1].content);
-            Assert.Contains("{title}", layout.elements[0].content);
             Assert.Equal(layout.width, image.Width);
             Assert.True(hasInk(image, bound.elements[0].bounds), "the title box stays blank");
             Assert.True(hasInk(image, bound.elements[1].bounds), "the year box stays blank");

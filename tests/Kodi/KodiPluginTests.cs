@@ -5,19 +5,20 @@ using System.Threading;
 using MediaPlayerInterface;
 using MoviePosterCommon;
 using Newtonsoft.Json.Linq;
+using Tests.Support;
 using XbmcMediaInterface;
 using Xunit;
 
 namespace Tests.Kodi
 {
     // The Kodi plug-in as the host drives it, against KodiStandIn. One class: the plug-in keeps its
-    // connection settings in a static, so these tests must not run side by side. The stand-ins stay
-    // up: stopListening leaves the plug-in's notification thread running, and without its Kodi that
-    // thread retries the connection without pause.
-    public class KodiPluginTests
+    // connection settings in a static, so these tests must not run side by side.
+    public class KodiPluginTests : IDisposable
     {
         readonly KodiStandIn kodi = new KodiStandIn();
         readonly xbmcMediaInterface plugin = new xbmcMediaInterface();
+
+        public void Dispose() => kodi.Dispose();
 
         public KodiPluginTests()
         {
@@ -64,7 +65,13 @@ namespace Tests.Kodi
             }
             finally
             {
+                // The host's stopListening ends the polling thread only; the notification thread
+                // of the plug-in's networking part is stopped through that part's own stopListening.
                 plugin.stopListening();
+                object networking = Threads.Field(plugin, "xbmcNetworking");
+                networking.GetType().GetMethod("stopListening").Invoke(networking, null);
+                Threads.Join(networking);
+                Threads.Join(plugin);
             }
         }
 

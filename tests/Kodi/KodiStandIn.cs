@@ -12,13 +12,15 @@ namespace Tests.Kodi
 {
     // A plain Kodi on 127.0.0.1: JSON-RPC over HTTP at /jsonrpc (basic auth kodi/secret) answered from
     // the state below, and a JSON port that accepts the notification connection and can send on it.
-    class KodiStandIn
+    // Dispose stops both and waits for their threads.
+    class KodiStandIn : IDisposable
     {
         public List<JObject> Movies = new List<JObject>();     // VideoLibrary movies, each with a movieid
         public int PlayingMovieId;                              // 0: no active player
         public Dictionary<string, string> Labels = new Dictionary<string, string>();
         readonly TcpListener http = new TcpListener(IPAddress.Loopback, 0), json = new TcpListener(IPAddress.Loopback, 0);
         public TcpClient Notifications;
+        readonly Thread[] threads;
         public int HttpPort => ((IPEndPoint)http.LocalEndpoint).Port;
         public int JsonPort => ((IPEndPoint)json.LocalEndpoint).Port;
 
@@ -26,8 +28,18 @@ namespace Tests.Kodi
         {
             http.Start();
             json.Start();
-            new Thread(() => { try { while (true) Serve(http.AcceptTcpClient()); } catch { } }) { IsBackground = true }.Start();
-            new Thread(() => { try { while (true) Notifications = json.AcceptTcpClient(); } catch { } }) { IsBackground = true }.Start();
+            threads = new[] {
+                new Thread(() => { try { while (true) Serve(http.AcceptTcpClient()); } catch { } }) { IsBackground = true },
+                new Thread(() => { try { while (true) Notifications = json.AcceptTcpClient(); } catch { } }) { IsBackground = true } };
+            foreach (Thread t in threads) t.Start();
+        }
+
+        public void Dispose()
+        {
+            http.Stop();
+            json.Stop();
+            Notifications?.Close();
+            foreach (Thread t in threads) t.Join();
         }
 
         public void Notify(string method)

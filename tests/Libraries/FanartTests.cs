@@ -4,17 +4,21 @@ using Xunit;
 
 namespace Tests.Libraries
 {
-    public class FanartTests
+    public class FanartTests : System.IDisposable
     {
+        readonly StandIn web = new StandIn();
+
+        public void Dispose() => web.Dispose();
+
         const string Key = "YOUR_FANARTTV_API_KEY";
 
         static string Img(string id, string lang, string more = "") =>
             "{\"id\":\"" + id + "\",\"url\":\"https://assets.fanart.tv/fanart/movies/" + id + ".jpg\",\"likes\":\"1\""
             + (lang == null ? "" : ",\"lang\":\"" + lang + "\"") + more + "}";
 
-        static MovieData Movie(string imdbid, string json, string language, bool getall)
+        MovieData Movie(string imdbid, string json, string language, bool getall)
         {
-            StandIn.Answer("https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + Key + "/", json);
+            web.Answer("https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + Key + "/", json);
             var call = Task.Run(() => new Client(Key).getMovieData(imdbid, Type.all, Sort.mostPopular, language, getall));
             Assert.True(call.Wait(10000), "getMovieData did not return");
             return call.Result;
@@ -53,7 +57,7 @@ namespace Tests.Libraries
         [Fact]
         public void GetTVData_keeps_the_first_english_image_of_four_categories()
         {
-            StandIn.Answer("https://webservice.fanart.tv/v3/tv/81189?api_key=" + Key, "{\"name\":\"Breaking Bad\",\"thetvdb_id\":\"81189\","
+            web.Answer("https://webservice.fanart.tv/v3/tv/81189?api_key=" + Key, "{\"name\":\"Breaking Bad\",\"thetvdb_id\":\"81189\","
                 + "\"showbackground\":[" + Img("s1", "00") + "],\"hdtvlogo\":[" + Img("h1", "de") + "," + Img("h2", "en") + "],"
                 + "\"clearlogo\":[" + Img("c1", "en") + "," + Img("c2", "en") + "],\"tvbanner\":[" + Img("t1", "EN") + "],"
                 + "\"tvposter\":[" + Img("p1", "en") + "]}");

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MediaPlayerInterface;
 using MediaPlayerInterface.MediaPlayerInterface;
 using MoviePoster;
+using Tests.Support;
 using Xunit;
 
 namespace Tests.MoviePoster
@@ -42,6 +44,13 @@ namespace Tests.MoviePoster
             pc.activePlugins = new List<IMediaPlayerInterface>();
             pc.pluginstatus = new Dictionary<string, connectionStatusEventArgs>();
             Set(pc, "loadedAssy", new List<string>());
+            // A started plug-in thread may load an assembly while the import adds the next folder to
+            // the search path, which can crash Mono: the framework assemblies the plug-ins use are
+            // loaded first.
+            foreach (string f in Directory.GetFiles(plugins, "*nterface.dll", SearchOption.AllDirectories))
+                foreach (AssemblyName an in Assembly.ReflectionOnlyLoadFrom(f).GetReferencedAssemblies())
+                    if (an.GetPublicKeyToken().Length > 0)
+                        try { Assembly.Load(an); } catch (FileNotFoundException) { }
             try
             {
                 Call(pc, "importMediaPlayerPlugins");
@@ -60,6 +69,7 @@ namespace Tests.MoviePoster
             finally
             {
                 pc.activePlugins.ForEach(p => p.stopListening());
+                pc.activePlugins.ForEach(Threads.Join);
                 Directory.Delete(plugins, true);
             }
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using MoviePoster;
 using MoviePosterCommon;
@@ -32,8 +33,9 @@ namespace Tests.MoviePoster
             probe.Stop();
             object http = New("HttpParser", null, port);
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            var web = new WebClient { Proxy = null };
-            Func<string, string> get = path => web.DownloadString("http://127.0.0.1:" + port + path);
+            // Each connection closed after its reply, so no server thread waits on after the test.
+            var web = new HttpClient(new HttpClientHandler { UseProxy = false }) { DefaultRequestHeaders = { ConnectionClose = true } };
+            Func<string, string> get = path => web.GetStringAsync("http://127.0.0.1:" + port + path).Result;
             try
             {
                 Assert.True((bool)Call(http, "startWebserver"));

@@ -9,19 +9,21 @@ using System.Threading;
 using System.Xml.Linq;
 using MoviePosterCommon;
 using PlexMediaInterface;
+using Tests.Support;
 using Xunit;
 
 namespace Tests.Plex
 {
     // A plain Plex Media Server on 127.0.0.1: answers its XML to requests that carry its
     // X-Plex-Token (401 without, 404 for other paths). One movie section with two movies, one TV
-    // section (never to be asked for), and the sessions the test gives.
+    // section (never to be asked for), and the sessions the test gives. Dispose stops it and its thread.
     sealed class PlexServer : IDisposable
     {
         public const string Token = "plex-token";
         public readonly int Port;
         readonly Dictionary<string, string> routes = new Dictionary<string, string>();
         readonly HttpListener listener = new HttpListener();
+        readonly Thread thread;
 
         public const string Matrix = "<Video type='movie' title='The Matrix' year='1999' duration='7200000' viewOffset='1800000' guid='com.plexapp.agents.imdb://tt0133093?lang=en'>"
             + "<Media videoResolution='1080' aspectRatio='2.35'><Part file='/movies/The Matrix.mkv'><Stream streamType='1' codec='h264'/><Stream streamType='2' codec='dca' channels='6' selected='1'/></Part></Media>"
@@ -43,7 +45,7 @@ namespace Tests.Plex
             routes["/library/sections/1/all"] = "<MediaContainer>" + string.Format(Matrix, "") + string.Format(Heat, "") + "</MediaContainer>";
             listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
             listener.Start();
-            new Thread(() =>
+            thread = new Thread(() =>
             {
                 while (true)
                 {
@@ -52,23 +54,32 @@ namespace Tests.Plex
                     string body = "";
                     c.Response.StatusCode = c.Request.Headers["X-Plex-Token"] != Token ? 401 : routes.TryGetValue(c.Request.Url.AbsolutePath, out body) ? 200 : 404;
                     byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
-                    c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    c.Response.Close();
+                    try
+                    {
+                        c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        c.Response.Close();
+                    }
+                    catch { }   // the client went away
                 }
-            }) { IsBackground = true }.Start();
+            }) { IsBackground = true };
+            thread.Start();
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            listener.Close();
+            thread.Join();
+        }
     }
 
-    public class PlexPluginTests
+    public class PlexPluginTests : IDisposable
     {
         // Heat plays on the bedroom player, The Matrix on the living room's.
         static readonly string sessions = string.Format(PlexServer.Heat, PlexServer.Player("Bedroom")) + string.Format(PlexServer.Matrix, PlexServer.Player("Living Room"));
 
         // The host's order (PosterController.cs): config folder, loadSettings, InitInterface; the
         // plug-in's config.xml points at the stand-in. Returns once the connection event is in.
-        static plexMediaInterface connect(PlexServer server, string device, out MediaPlayerInterface.connectionStatusEventArgs status)
+        plexMediaInterface connect(PlexServer server, string device, out MediaPlayerInterface.connectionStatusEventArgs status)
         {
             string root = Path.Combine(Path.GetTempPath(), "plex_" + Guid.NewGuid());
             plexMediaInterface plugin = new plexMediaInterface();
@@ -89,7 +100,22 @@ namespace Tests.Plex
             plugin.InitInterface();
             Assert.True(done.Wait(15000), "no connection event");
             status = received;
+            plugins.Add(plugin);
             return plugin;
+        }
+
+        readonly List<plexMediaInterface> plugins = new List<plexMediaInterface>();
+
+        // Nothing in the plug-in ends its connection: the test waits for its connect to finish and
+        // stops the refresh timer of its connection manager.
+        public void Dispose()
+        {
+            foreach (plexMediaInterface plugin in plugins)
+            {
+                for (int i = 0; i < 100 && (bool)Threads.Field(plugin, "connectioninProgress"); i++) Thread.Sleep(100);
+                object timer = Threads.Field(Threads.Field(plugin, "connectionManager"), "timer");
+                timer.GetType().GetMethod("Stop").Invoke(timer, null);
+            }
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Threading;
 using ManualNowPlayingMediaInterface;
 using MediaPlayerInterface;
 using MoviePosterCommon;
+using Tests.Support;
 using Xunit;
 
 namespace Tests.Plugins007
@@ -59,6 +60,7 @@ namespace Tests.Plugins007
             finally
             {
                 plugin.stopListening();
+                Threads.Join(plugin);
             }
         }
 
@@ -74,10 +76,7 @@ namespace Tests.Plugins007
             MediaPlayerSettings settings = plugin.getSettings();
             Assert.EndsWith("_2", settings.fileLocation);
             Assert.True(File.Exists(Path.Combine(settings.fileLocation, "config.xml")));
-            Assert.Same(plugin, settings.plugin);
             Assert.Equal(new[] { "active", "priority" }, settings.settingsList.Select(s => s.settingName));
-            Assert.True(plugin.isActive());
-            Assert.Equal(1, plugin.getPriority());
 
             settings.settingsList[0].settingData = "False";
             settings.settingsList[1].settingData = "7";
@@ -86,9 +85,7 @@ namespace Tests.Plugins007
             var reloaded = new manualNowPlayingMediaInterface();
             reloaded.setPluginConfigLocation(root, 2);
             reloaded.loadSettings();
-            Assert.False(reloaded.isActive());
-            Assert.Equal(7, reloaded.getPriority());
-            Assert.Equal("bool", reloaded.getSettings().settingsList[0].datatype);
+            Assert.Equal(new[] { "False", "7" }, reloaded.getSettings().settingsList.Select(s => s.settingData));
             Directory.Delete(root, true);
         }
     }

@@ -2,12 +2,14 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
-namespace System.Runtime.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
-    internal sealed class ModuleInitializerAttribute : Attribute { }
-}
+[assembly: Xunit.TestFramework("Tests.Support.WpfReferenceMetadata", "Tests")]
+// One test at a time: the tests set process-wide state (the web proxy, the program's static
+// settings and folders), and Mono can crash when one thread loads an assembly while another adds
+// to the search path (AppendPrivatePath in the plug-in import).
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests.Support
 {
@@ -16,16 +18,27 @@ namespace Tests.Support
     /// BitmapImage fields) load once the WPF reference assemblies' metadata is at hand; Mono refuses
     /// assemblies marked as reference assemblies, so the mark is renamed in memory. No WPF code runs.
     /// WindowsBase is loaded up front: Mono's own WindowsBase lacks the types PresentationCore's
-    /// classes are built on (e.g. a ShaderEffect-typed field of PosterController).
+    /// classes are built on (e.g. a ShaderEffect-typed field of PosterController). xunit makes this
+    /// test framework in the test domain before it touches any test class, so every class, run
+    /// alone or with the others, finds the metadata.
     /// </summary>
-    internal static class WpfReferenceMetadata
+    public class WpfReferenceMetadata : XunitTestFramework
     {
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Enable()
+        static bool loaded;
+
+        public WpfReferenceMetadata(IMessageSink sink) : base(sink)
         {
+            if (loaded)
+                return;
+            loaded = true;
             string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wpfref");
             AppDomain.CurrentDomain.AssemblyResolve += (sender, args) => load(Path.Combine(folder, new AssemblyName(args.Name).Name + ".dll"));
             load(Path.Combine(folder, "WindowsBase.dll"));
+            // Mono binds a name to the first assembly of that name loaded by any means: the tests'
+            // own references (the plug-ins among them) are bound to the copies beside the tests now,
+            // before the plug-in import test loads the Plugins\ copies of the same names.
+            foreach (AssemblyName reference in typeof(WpfReferenceMetadata).Assembly.GetReferencedAssemblies())
+                Assembly.Load(reference);
         }
 
         static Assembly load(string path)

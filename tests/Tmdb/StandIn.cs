@@ -11,17 +11,21 @@ namespace Tests.Tmdb
 {
     // A stand-in web server on 127.0.0.1 (free port) for TMDb, GiantBomb, Sonarr and Radarr.
     // A route "/path?a=1" answers requests to /path whose query holds a=1; others get 404.
-    // Every request is kept as "target X-Api-Key" for the tests to read.
+    // Every request to the services' paths (/3/ TMDb, /api/ the others, /img/ images) is kept as
+    // "target X-Api-Key" for the tests to read; others (an earlier test's client on a reused port)
+    // are not counted. Dispose stops it and its thread.
     sealed class StandIn : IDisposable
     {
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly List<Tuple<string, int, string>> routes = new List<Tuple<string, int, string>>();
         public readonly List<string> Requests = new List<string>();
+        readonly Thread thread;
 
         public StandIn()
         {
             listener.Start();
-            new Thread(() => { try { while (true) Serve(listener.AcceptTcpClient()); } catch (SocketException) { } }) { IsBackground = true }.Start();
+            thread = new Thread(() => { try { while (true) Serve(listener.AcceptTcpClient()); } catch (Exception) { } }) { IsBackground = true };
+            thread.Start();
         }
 
         public string Host => "127.0.0.1";
@@ -44,7 +48,9 @@ namespace Tests.Tmdb
         void Serve(TcpClient client)
         {
             using (client)
+            try
             {
+                client.ReceiveTimeout = 5000;
                 Stream s = client.GetStream();
                 var head = new StringBuilder();
                 int b;
@@ -55,7 +61,8 @@ namespace Tests.Tmdb
                 Tuple<string, int, string> answer;
                 lock (routes)
                 {
-                    Requests.Add(target + " " + key);
+                    if (new[] { "/3/", "/api/", "/img/" }.Any(target.StartsWith))
+                        Requests.Add(target + " " + key);
                     answer = routes.FirstOrDefault(r => Matches(r.Item1, target)) ?? Tuple.Create("", 404, "{}");
                 }
                 byte[] body = Encoding.UTF8.GetBytes(answer.Item3);
@@ -63,8 +70,13 @@ namespace Tests.Tmdb
                 s.Write(reply, 0, reply.Length);
                 s.Write(body, 0, body.Length);
             }
+            catch (Exception) { }   // not a request: dropped
         }
 
-        public void Dispose() => listener.Stop();
+        public void Dispose()
+        {
+            listener.Stop();
+            thread.Join();
+        }
     }
 }
