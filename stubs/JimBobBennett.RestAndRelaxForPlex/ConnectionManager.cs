@@ -1,8 +1,10 @@
 // Stands in for JimBobBennett.RestAndRelaxForPlex's ConnectionManager: keeps the Plex server
 // connections, reads what they play (/status/sessions) now and then every two seconds, and fills
 // missing movie ids from TMDb. myPlex is a sign-in service: this stand-in signs nobody in, and
-// finds no servers on the LAN, so only servers given to ConnectToServerAsync are used.
+// finds no servers on the LAN, so only servers given to ConnectToServerAsync are used. Connects may
+// run side by side on one manager: they share its server connections, and each leaves it connected.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -19,8 +21,8 @@ namespace JimBobBennett.RestAndRelaxForPlex.Connection
         private readonly TmdbCache tmdbCache;
 
         public readonly List<PlexServerConnection> _myPlexServerConnections = new List<PlexServerConnection>();
-        // Keyed by the server's address, "http(s)://host:port".
-        public readonly Dictionary<string, PlexServerConnection> _serverConnections = new Dictionary<string, PlexServerConnection>();
+        // Keyed by the server's address, "http(s)://host:port"; read while connects add to it.
+        public readonly ConcurrentDictionary<string, PlexServerConnection> _serverConnections = new ConcurrentDictionary<string, PlexServerConnection>();
 
         public ConnectionManager(JimBobBennett.JimLib.Xamarin.Timers.Timer timer, LocalServerDiscovery localServerDiscovery,
             RestConnection restConnection, MyPlexConnection myPlexConnection, TvdbCache tvdbCache, TmdbCache tmdbCache, NowPlaying nowPlaying)
@@ -48,12 +50,7 @@ namespace JimBobBennett.RestAndRelaxForPlex.Connection
         public async Task ConnectToServerAsync(string address, int port, bool useHttps, string token)
         {
             string uri = (useHttps ? "https" : "http") + "://" + address + ":" + port;
-            PlexServerConnection server;
-            if (!_serverConnections.TryGetValue(uri, out server))
-            {
-                server = new PlexServerConnection(restConnection, uri, token);
-                _serverConnections[uri] = server;
-            }
+            PlexServerConnection server = _serverConnections.GetOrAdd(uri, u => new PlexServerConnection(restConnection, u, token));
             await server.ConnectAsync().ConfigureAwait(false);
         }
 

@@ -40,7 +40,10 @@ namespace MPlayer.DotNet
         public string YoutubeCookiePath { get; set; }
         public MPlayerVideoModeName VideoMode { get; set; }
 
-        /// <summary>The format code handed to youtube-dl / yt-dlp (-f); empty lets it choose.</summary>
+        /// <summary>
+        /// The program's own preset code (youtubedl.cs), turned into youtube-dl / yt-dlp's format
+        /// choice (-S) by FormatSort; empty or 0 (custom) lets it choose.
+        /// </summary>
         public string fmt { get; set; }
 
         public int VideoWidth { get; private set; }
@@ -103,11 +106,7 @@ namespace MPlayer.DotNet
             {
                 try
                 {
-                    string args = "-g";
-                    if (!string.IsNullOrEmpty(fmt))
-                    {
-                        args += " -f " + fmt;
-                    }
+                    string args = "-g" + FormatSort(fmt);
                     if (!string.IsNullOrEmpty(YoutubeCookiePath))
                     {
                         args += " --cookies \"" + YoutubeCookiePath + "\"";
@@ -137,6 +136,31 @@ namespace MPlayer.DotNet
                 }
                 EndOfStream?.Invoke(this, EventArgs.Empty);
             });
+        }
+
+        /// <summary>
+        /// The preset code's scheme: 1xxxx native MP4, 4xxxx recode to MP4 (a stream is not recoded,
+        /// so any format), 9xxxx any format; the other digits the height, 0000 the best; 0 custom, no
+        /// choice. E.g. 41080 gives -S "res:1080", 11080 gives -S "res:1080,ext:mp4".
+        /// </summary>
+        private static string FormatSort(string code)
+        {
+            int number;
+            if (string.IsNullOrEmpty(code) || code.Length < 2 || !int.TryParse(code, out number) || number == 0)
+            {
+                return "";
+            }
+            List<string> fields = new List<string>();
+            string height = code.Substring(1).TrimStart('0');
+            if (height.Length > 0)
+            {
+                fields.Add("res:" + height);
+            }
+            if (code[0] == '1')
+            {
+                fields.Add("ext:mp4");
+            }
+            return fields.Count == 0 ? "" : " -S \"" + string.Join(",", fields) + "\"";
         }
 
         /// <summary>Sends one slave-mode command line (e.g. "volume 50 1") to the running mplayer.</summary>
