@@ -29,7 +29,39 @@ function showPoster(p) {
     $('rtcritic').textContent = p.RTcriticRating || '';
     $('trailerIMG').style.visibility = p.hasLocalTrailer ? 'visible' : 'hidden';
     trailerURL = p.trailerURL || '';
+    $('motionposter').style.display = 'none';
+    $('motionposter').pause();
 }
+// The poster's motion poster (movies/<folder>/<file>): a .gif in place of the poster, other files as a looping video.
+function showMotionPoster(p) {
+    var path = p.motionPosterPath || '', v = $('motionposter');
+    if (/\.gif$/i.test(path)) { $('posterIMG').src = path; return; }
+    v.src = path;
+    v.style.display = 'block';
+    v.play();
+}
+// ShowTimeListJSON: showtimes [{ logoWebPath, backgroundImageWebPath, mpaaImageWebPath, ShowtimeText }].
+function displayShowTimes(list) {
+    clearShowTimes();
+    (list.showtimes || []).forEach(function (s) {
+        var d = document.createElement('div');
+        if (s.backgroundImageWebPath) d.style.backgroundImage = 'url("' + s.backgroundImageWebPath + '")';
+        [s.logoWebPath, s.mpaaImageWebPath].forEach(function (src) {
+            if (src) { var i = document.createElement('img'); i.src = src; d.appendChild(i); }
+        });
+        d.appendChild(document.createTextNode(s.ShowtimeText || ''));
+        $('showtimes').appendChild(d);
+    });
+}
+function clearShowTimes() { $('showtimes').innerHTML = ''; }
+// TimeJSON: Progress (percent), StartTime, FinishTime, Show.
+function updateTime(t) {
+    $('progresscontainer').style.visibility = t.Show ? 'visible' : 'hidden';
+    $('progress').value = t.Progress;
+    $('starttime').textContent = t.StartTime;
+    $('endtime').textContent = t.FinishTime;
+}
+function showMessage(text) { $('message').textContent = text; $('message').style.display = 'block'; }
 function playTrailer(url) {
     if (!url) return;
     var v = $('trailer');
@@ -48,6 +80,19 @@ function run(c) {
     else if (name == 'ShowWebPage') { $('page').src = arg; $('page').style.display = 'block'; }
     else if (name == 'UpdateStatusMessage') $('statustext').textContent = arg;
     else if (name == 'UpdateRegistrationStatus') $('rtext').textContent = arg;
+    else if (name == 'ShowMotionPoster') showMotionPoster(JSON.parse(arg));
+    else if (name == 'displayShowTimes') displayShowTimes(JSON.parse(arg));
+    else if (name == 'clearShowTimes') clearShowTimes();
+    else if (name == 'UpdateTime') updateTime(JSON.parse(arg));
+    else if (name == 'UpdateConnectionStatusJSON') {
+        var c = JSON.parse(arg);
+        $('connectiontext').textContent = c.isConnected ? c.connectedHostProperties : 'Not connected';
+    }
+    else if (name == 'updateLoadingStatus') $('loading').style.display = arg == 'True' ? 'block' : 'none';
+    else if (name == 'updateDownloadStatus') $('downloading').style.display = arg == 'True' ? 'block' : 'none';
+    else if (name == 'ShowMessageBox') showMessage(arg);
+    else if (name == 'ShowUpdateMessage') showMessage('Update available: ' + arg);
+    else if (name == 'Show') document.body.style.visibility = 'visible';
 }
 function poll() {
     var x = new XMLHttpRequest();

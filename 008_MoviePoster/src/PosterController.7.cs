@@ -45,9 +45,9 @@ namespace MoviePoster
                         TmdbUpcoming oupcoming = new TmdbUpcoming();
                         oupcoming = tmdb.GetUpcomingMovies(1);
                         // Page 1 is fetched once just to learn total_pages, then fetched again
-                        // inside the loop. The loop stops below total_pages and at the page limit,
-                        // so with total_pages 5 and a limit of 10 it reads pages 1 to 4.
-                        for (int pages = 1; pages < oupcoming.total_pages && pages <= Properties.Settings.Default.upcomingPageLimit; pages++)
+                        // inside the loop. The loop reads pages 1 to total_pages, up to the page
+                        // limit, so with total_pages 5 and a limit of 10 it reads pages 1 to 5.
+                        for (int pages = 1; pages <= oupcoming.total_pages && pages <= Properties.Settings.Default.upcomingPageLimit; pages++)
                         {
                             Thread.Sleep(waitTimeMillseconds);
                             upcoming = tmdb.GetUpcomingMovies(pages);
@@ -109,7 +109,7 @@ namespace MoviePoster
                         TmdbNowPlaying onowplaying = new TmdbNowPlaying();
                         onowplaying = tmdb.GetNowPlayingMovies(1, "");
                         // Same paging rule as Upcoming, bounded by nowPlayingPageLimit.
-                        for (int pages = 1; pages < onowplaying.total_pages && pages <= Properties.Settings.Default.nowPlayingPageLimit; pages++)
+                        for (int pages = 1; pages <= onowplaying.total_pages && pages <= Properties.Settings.Default.nowPlayingPageLimit; pages++)
                         {
                             Thread.Sleep(waitTimeMillseconds);
                             nowplaying = tmdb.GetNowPlayingMovies(pages, "");
@@ -160,7 +160,7 @@ namespace MoviePoster
                         TmdbTopRated otoprated = new TmdbTopRated();
                         otoprated = tmdb.GetTopRatedMovies(1);
                         // Same paging rule as Upcoming, bounded by topRatedPageLimit.
-                        for (int pages = 1; pages < otoprated.total_pages && pages <= Properties.Settings.Default.topRatedPageLimit; pages++)
+                        for (int pages = 1; pages <= otoprated.total_pages && pages <= Properties.Settings.Default.topRatedPageLimit; pages++)
                         {
                             Thread.Sleep(waitTimeMillseconds);
                             toprated = tmdb.GetTopRatedMovies(pages);
@@ -210,7 +210,7 @@ namespace MoviePoster
                         TmdbPopular opopular = new TmdbPopular();
                         opopular = tmdb.GetPopularMovies(1);
                         // Same paging rule as Upcoming, bounded by popularPageLimit.
-                        for (int page = 1; page < opopular.total_pages && page <= Properties.Settings.Default.popularPageLimit; page++)
+                        for (int page = 1; page <= opopular.total_pages && page <= Properties.Settings.Default.popularPageLimit; page++)
                         {
                             Thread.Sleep(waitTimeMillseconds);
                             popular = tmdb.GetPopularMovies(page);

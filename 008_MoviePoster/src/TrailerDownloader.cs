@@ -255,7 +255,7 @@ namespace MoviePoster
             var progressTemplate = @"--progress-template {""status"":"" %(progress.status)s"",""progressPercentage"":"" %(progress._percent_str)s"",""progressTotal"":"" %(progress._total_bytes_str)s""}";
 
             // added space after values since I kept getting a weird long string of numbers when downloading
-            startInfo.Arguments = $"-o \"{EscapeArgument(saveAs)}\" {ytdlFormat}  --cookies \" {Properties.Settings.Default.cookieFilePath}\" {progressTemplate} {extparam} -- \"{EscapeArgument(streamPath)}\"";
+            startInfo.Arguments = $"-o \"{EscapeArgument(saveAs)}\" {ytdlFormat}  --cookies \"{Properties.Settings.Default.cookieFilePath}\" {progressTemplate} {extparam} -- \"{EscapeArgument(streamPath)}\"";
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardInput = true;
             startInfo.RedirectStandardOutput = true;
@@ -313,7 +313,7 @@ namespace MoviePoster
             var ytdlFormat = format.FormatString;
             var progressTemplate = @"--progress-template {""status"":"" %(progress.status)s"",""progressPercentage"":"" %(progress._percent_str)s"",""progressTotal"":"" %(progress._total_bytes_str)s""}";
 
-            startInfo.Arguments = $"-o \"{EscapeArgument(saveAs)}\" {ytdlFormat}  --cookies \" {Properties.Settings.Default.cookieFilePath}\" {progressTemplate} {extparam}" + " --get-filename" + $" -- \"{EscapeArgument(streamPath)}\"";
+            startInfo.Arguments = $"-o \"{EscapeArgument(saveAs)}\" {ytdlFormat}  --cookies \"{Properties.Settings.Default.cookieFilePath}\" {progressTemplate} {extparam}" + " --get-filename" + $" -- \"{EscapeArgument(streamPath)}\"";
             startInfo.UseShellExecute = false;
             startInfo.RedirectStandardInput = true;
             startInfo.RedirectStandardOutput = true;

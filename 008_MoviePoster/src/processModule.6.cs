@@ -280,6 +280,7 @@ namespace MoviePoster
             newdisplayconfig.displaygroupid = ("0");
             // The default name is derived from the id, for example "DisplayID-4".
             newdisplayconfig.friendlyname = "DisplayID-" + newdisplayconfig.displayid;
+            newdisplayconfig.visualoptions = new visualOptions();
 
             existingconfigs.Add(newdisplayconfig);
             nfo_tools.saveDisplayConfig(existingconfigs);

@@ -29,6 +29,21 @@ namespace MoviePosterCommon
             this.preferreddisplayid = preferreddisplayid;
             this.cached = cached;
         }
+
+        /// <summary>
+        /// Entries with the same posterid are the same title, whatever source listed them: the poster
+        /// list's Distinct and Contains keep each title once.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            posterListObject other = obj as posterListObject;
+            return other != null && other.posterid == posterid;
+        }
+
+        public override int GetHashCode()
+        {
+            return posterid == null ? 0 : posterid.GetHashCode();
+        }
     }
 
     /// <summary>

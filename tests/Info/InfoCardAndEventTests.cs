@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -17,23 +18,30 @@ namespace Tests.Info
     // Derives EnvTest for its Settings and the "MoviePoster" collection: the settings are static.
     public class InfoCardAndEventTests : Tests.MoviePoster.EnvTest
     {
+        // The info display's card (PosterController.8.cs): the template's placeholders take the
+        // fields the card is given, its logo image standing for the title, and are drawn.
         [Fact]
-        public void InfoCardBindsTitleAndYearOntoTheImage()
+        public void InfoCardDrawsTheLogoAndTheTextItIsGiven()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ticx_" + Guid.NewGuid());
             string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "infodisplay_portrait.ticx");
             ZipFile.ExtractToDirectory(template, Path.Combine(folder, "card"));
+            string logo = Path.Combine(folder, "logo.png");
+            using (Bitmap red = new Bitmap(8, 8))
+            {
+                using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+                red.Save(logo);
+            }
 
-            PosterDisplayObject title = new PosterDisplayObject { title = "Alien", year = 1979, tagline = "In space no one can hear you scream." };
+            PosterDisplayObject card = new PosterDisplayObject { logo = logo, tagline = "In space no one can hear you scream.", mpaaRating = "R", runtime = "117" };
             TicketLayout layout = TicketGenerator.importExsistingLayout(Path.Combine(folder, "card", "layout.xml"));
-            TicketLayout bound = TicketGenerator.bindFields(layout, title, default(DateTime), new TicketPrinter.Settings(), new List<string>());
+            TicketLayout bound = TicketGenerator.bindFields(layout, card, default(DateTime), new TicketPrinter.Settings(), new List<string>());
             Bitmap image = (Bitmap)TicketGenerator.createTicket(bound, 1, new List<int>());
 
-            Assert.Equal("Alien", bound.elements[0].content);
-            Assert.StartsWith("1979", bound.elements[1].content);
+            Assert.Equal(new[] { logo, "R  117", card.tagline }, bound.elements.Take(3).Select(e => e.content));
             Assert.Equal(layout.width, image.Width);
-            Assert.True(hasInk(image, bound.elements[0].bounds), "the title box stays blank");
-            Assert.True(hasInk(image, bound.elements[1].bounds), "the year box stays blank");
+            Assert.True(hasInk(image, bound.elements[0].bounds), "the logo box stays blank");
+            Assert.True(hasInk(image, bound.elements[2].bounds), "the tagline box stays blank");
 
             TicketGenerator.clearTempFiles(folder);
             Assert.Empty(Directory.GetFileSystemEntries(folder));

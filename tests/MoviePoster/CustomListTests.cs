@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using MoviePoster;
 using MoviePosterCommon;
+using PosterUtilities;
 using Xunit;
 
 namespace Tests.MoviePoster
@@ -38,6 +41,27 @@ namespace Tests.MoviePoster
 
             Call("CustomLists", "deleteList", "Favorites");
             Assert.False(File.Exists(favorites));
+        }
+
+        // refreshDisplayObjectList (start() and each refresh): the active custom lists and the cache
+        // are merged into the posters still to show; a title that both list is shown once, like any other.
+        [Fact]
+        public void RefreshListsATitleOfTwoSourcesOnce()
+        {
+            nfo_tools.updateNFO(new PosterDisplayObject { imdbid = "tt0078748", title = "Alien" });
+            nfo_tools.updateNFO(new PosterDisplayObject { imdbid = "tt0090605", title = "Aliens" });
+            Call("CustomLists", "addToCustomList", "Favorites", new List<string> { "tt0078748" });
+            Settings["useCustomList"] = true;
+            Settings["activeCustomLists"] = new StringCollection { "Favorites" };
+            var pc = (PosterController)FormatterServices.GetUninitializedObject(typeof(PosterController));
+            pc.statusMessages = new FixedSizedQueue<statusMessage>(15);
+            pc.DisplayGroups = new List<displayGroup>();
+            Set(pc, "customs", Activator.CreateInstance(typeof(List<>).MakeGenericType(T("customList"))));
+            Set(pc, "blackListedMovies", New("customList", locations.blacklistLocation));
+
+            Call(pc, "refreshDisplayObjectList");
+
+            Assert.Equal(new[] { "tt0078748", "tt0090605" }, pc.NotViewedPosters.Select(p => p.posterid).OrderBy(id => id));
         }
 
         [Fact]

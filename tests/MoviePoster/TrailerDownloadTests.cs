@@ -63,8 +63,7 @@ namespace Tests.MoviePoster
             string[][] calls = string.Join("\n", File.ReadAllLines(log)).Split(new[] { "END" }, 0).Where(c => c.Trim() != "").Select(c => c.Trim('\n').Split('\n')).ToArray();
             Assert.Equal(2, calls.Length);
             string saveAs = Path.Combine(Movies, "tt0078748-Alien", "tt0078748-Alien-%(id)s-[%(resolution)s]-trailer.%(ext)s");
-            Assert.Equal(new[] { "-o", saveAs, "-S", "res:1080", "--recode", "mp4", "--cookies" }, calls[0].Take(7));
-            Assert.Equal("/tmp/cookies.txt", calls[0][7].Trim());
+            Assert.Equal(new[] { "-o", saveAs, "-S", "res:1080", "--recode", "mp4", "--cookies", "/tmp/cookies.txt" }, calls[0].Take(8));
             Assert.Equal(new[] { "--progress-template", "--no-mtime", "--", "http://www.youtube.com/v/LjLamj-b0I8" }, calls[0].Skip(8).Where((a, i) => i != 1));
             Assert.Equal("res:720", calls[1][3]);
             Assert.True(File.Exists(Path.Combine(Movies, "tt0078748-Alien", "tt0078748-Alien-LjLamj-[1280x720]-trailer.mp4")));

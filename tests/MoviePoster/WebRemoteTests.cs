@@ -59,6 +59,10 @@ namespace Tests.MoviePoster
                 // A JSON list, and a static file from Webserver\.
                 Assert.Equal(new[] { "Date Night", "Favorites", "Showtimes" }, JsonConvert.DeserializeObject<string[]>(get("/customlists.json")).OrderBy(n => n));
                 Assert.Equal("Status:Connected", get("/ping.html"));
+
+                // A display added from the remote is saved beside the default one.
+                Assert.Contains("\"displayid\":1", get("/addnewdisplay.json"));
+                Assert.Equal(new[] { 0, 1 }, nfo_tools.getDisplayConfig().Select(d => d.displayid));
                 Assert.Contains("function", get("/remote.js"));
             }
             finally

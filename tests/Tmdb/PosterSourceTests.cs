@@ -51,23 +51,23 @@ namespace Tests.Tmdb
             + "{\"key\":\"trail" + id + "\",\"site\":\"YouTube\",\"type\":\"Trailer\"}]},\"release_dates\":{\"results\":[{\"iso_3166_1\":\"DE\",\"release_dates\":[{\"certification\":\"12\"}]},"
             + "{\"iso_3166_1\":\"US\",\"release_dates\":[{\"certification\":\"\"},{\"certification\":\"R\"}]}]}}";
 
-        // getTMDBMoviesList("Upcoming"): page 1 gives total_pages; pages 1 .. total_pages-1 are read up
+        // getTMDBMoviesList("Upcoming"): page 1 gives total_pages; pages 1 .. total_pages are read up
         // to upcomingPageLimit; each result is looked up in full and kept unless blacklisted or from a
         // country not in tmdbProductionCountries.
         [Fact]
         public void UpcomingPagesBecomeThePosterList()
         {
-            Settings["upcomingPageLimit"] = 2;
+            Settings["upcomingPageLimit"] = 5;
             Settings["tmdbProductionCountries"] = new StringCollection { "US" };
-            server.Answer("/3/movie/upcoming?page=1", "{\"total_pages\":4,\"results\":[{\"id\":11}]}")
-                  .Answer("/3/movie/upcoming?page=2", "{\"total_pages\":4,\"results\":[{\"id\":22},{\"id\":23},{\"id\":24}]}")
+            server.Answer("/3/movie/upcoming?page=1", "{\"total_pages\":2,\"results\":[{\"id\":11}]}")
+                  .Answer("/3/movie/upcoming?page=2", "{\"total_pages\":2,\"results\":[{\"id\":22},{\"id\":23},{\"id\":24}]}")
                   .Answer("/3/movie/11", Movie(11, "US")).Answer("/3/movie/22", Movie(22, "US"))
                   .Answer("/3/movie/23", Movie(23, "US")).Answer("/3/movie/24", Movie(24, "FR"));
 
             List<posterListObject> list = pc.getTMDBMoviesList("Upcoming", false);
 
             Assert.Equal(new[] { "tt0000011 Title 11 tmdb_upcoming", "tt0000022 Title 22 tmdb_upcoming" }, list.ConvertAll(l => l.posterid + " " + l.title + " " + l.source));
-            Assert.Equal(7, server.Requests.Count);   // page 1 twice, page 2, four movies; page 3 is past the limit
+            Assert.Equal(7, server.Requests.Count);   // page 1 twice, the last page 2, four movies
             Assert.All(server.Requests, r => Assert.Contains("api_key=" + APIKeys.tmdbkey + "&language=en", r));
         }
 
@@ -136,7 +136,7 @@ namespace Tests.Tmdb
 
             Assert.Equal(new object[] { "gdb20710", "Halo 3", "Bungie", "M", new System.DateTime(2007, 9, 25), cover, PosterDisplayMediaType.GAME, null },
                 new object[] { pdo.imdbid, pdo.title, pdo.studio, pdo.mpaaRating, pdo.released, pdo.thumbnail, pdo.type, Get(pdo, "poster") });
-            Assert.Contains("api_key=YOUR_GIANTBOMB_API_KEY&format=json", server.Requests[0]);
+            Assert.Contains("api_key=" + giantBomb.ApiKey + "&format=json", server.Requests[0]);
             Assert.Equal("/img/halo.jpg ", server.Requests[1]);
         }
     }
