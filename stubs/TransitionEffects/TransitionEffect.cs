@@ -4,6 +4,7 @@
 // the element unchanged, so the new image simply replaces the old one while Progress runs from 0 to 1.
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
@@ -20,7 +21,7 @@ namespace TransitionEffects
             ShaderEffect.RegisterPixelShaderSamplerProperty("Input", typeof(TransitionEffect), 0);
 
         // ps_2_0: dcl t0.xy; dcl_2d s0; texld r0, t0, s0; mov oC0, r0; end.
-        private static readonly uint[] passThrough =
+        private static readonly uint[] passThroughTokens =
         {
             0xFFFF0200,
             0x0200001F, 0x80000000, 0xB0030000,
@@ -30,13 +31,13 @@ namespace TransitionEffects
             0x0000FFFF
         };
 
+        // The tokens as the shader's little-endian bytes, made once for every effect.
+        private static readonly byte[] passThrough = passThroughTokens.SelectMany(BitConverter.GetBytes).ToArray();
+
         protected TransitionEffect()
         {
-            byte[] code = new byte[passThrough.Length * 4];
-            for (int i = 0; i < passThrough.Length; i++)
-                BitConverter.GetBytes(passThrough[i]).CopyTo(code, i * 4);   // little-endian tokens
             PixelShader shader = new PixelShader();
-            shader.SetStreamSource(new MemoryStream(code));
+            shader.SetStreamSource(new MemoryStream(passThrough));
             PixelShader = shader;
             UpdateShaderValue(InputProperty);
         }
