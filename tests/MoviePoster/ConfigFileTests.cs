@@ -59,6 +59,19 @@ namespace Tests.MoviePoster
         }
 
         [Fact]
+        public void ACorruptDisplayOrGroupFileGivesWayToTheDefault()
+        {
+            string displays = Path.Combine(Sys, "displayconfig.xml"), groups = Path.Combine(Sys, "displaygroupconfig.xml");
+            File.WriteAllText(displays, File.ReadAllText(displays).Replace("<displayid>0</displayid>", "<displayid>one</displayid>"));
+            File.WriteAllText(groups, File.ReadAllText(groups).Replace("<displaygroupid>0</displaygroupid>", "<displaygroupid>first</displaygroupid>"));
+
+            Assert.Equal(0, nfo_tools.getDisplayConfig().Single().displayid);
+            Assert.Equal(0, nfo_tools.getDisplayGroupConfig().Single().displaygroupid);
+            Assert.Contains("<displayid>0</displayid>", File.ReadAllText(displays));
+            Assert.Contains("<displaygroupid>0</displaygroupid>", File.ReadAllText(groups));
+        }
+
+        [Fact]
         public void SchedulesAreReadWithTheirSources()
         {
             File.WriteAllText(Path.Combine(Sys, "schedule.xml"),

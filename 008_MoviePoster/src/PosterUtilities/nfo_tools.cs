@@ -4886,9 +4886,8 @@ namespace PosterUtilities
                     catch
                     {
                         MoviePoster.PosterController.LogWriter.WriteLine("ERROR getting display info, using generic.");
-                        // resetDisplayConfig writes the default only when the file is missing or 2
-                        // bytes or less. A corrupt but larger file is left alone, and the re-read
-                        // fails again and recurses.
+                        // resetDisplayConfig writes the default only over a missing or empty file.
+                        File.Delete(filename);
                         displays = resetDisplayConfig();
                     }
                 }
@@ -4949,6 +4948,7 @@ namespace PosterUtilities
                     catch
                     {
                         MoviePoster.PosterController.LogWriter.WriteLine("ERROR getting displaygroup info, using generic.");
+                        File.Delete(filename);
                         displaygroups = resetDisplayGroupConfig();
                     }
                 }
