@@ -423,10 +423,15 @@ namespace XbmcMediaInterface
                                     i = clientStream.Read(bytes, 0, 4096);
                                 }
                             }
-                            catch (Exception e) {}
+                            catch (Exception e)
+                            {
+                                SocketException se = e.InnerException as SocketException;
+                                if (se != null && se.SocketErrorCode == SocketError.TimedOut)
+                                    i = -1;
+                            }
 
-                            // Zero bytes means the peer closed the stream or the read failed or
-                            // timed out; swapping in an unconnected TcpClient makes the next pass
+                            // Zero bytes means the peer closed the stream or the read failed;
+                            // swapping in an unconnected TcpClient makes the next pass
                             // reconnect.
                             if (i == 0)
                             {
