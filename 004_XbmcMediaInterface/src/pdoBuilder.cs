@@ -58,9 +58,9 @@ namespace XbmcMediaInterface
             pdo.type = MoviePosterCommon.PosterDisplayMediaType.Audio;
             pdo.header = MoviePosterCommon.PosterDisplayHeader.DETAILED;
             pdo.title = audio.title;
-            // Only the first artist is shown. No null check: a null song, a null artist array or
-            // an empty one throws straight out to the caller.
-            pdo.tagline = audio.artist[0] + " - " + audio.title;
+            // Only the first artist is shown, "" when the array is null or empty. No null check on
+            // the song: a null song throws straight out to the caller.
+            pdo.tagline = ((audio.artist != null && audio.artist.Length > 0) ? audio.artist[0] : "") + " - " + audio.title;
             pdo.mpaaRating = "";
             pdo.aspectRatio = "audio_only";
             pdo.studio = "";
@@ -148,13 +148,9 @@ namespace XbmcMediaInterface
                 }
                 pdo.runtime = (movie.runtime == null) ? "" : movie.runtime;
                 pdo.year = movie.year;
-                // The null check tests movie.thumbnail but the value comes from movie.art.poster,
-                // so a set thumbnail with a null art throws here and the outer catch leaves every
-                // later field unset.
-                pdo.thumbnail = (movie.thumbnail == null) ? "" : movie.art.poster;
-                // Same pattern as the poster: fanart is the guard, art.fanart is the value, and a
-                // null art aborts the rest of the build.
-                pdo.background = (movie.fanart == null) ? "" : movie.art.fanart;
+                // Poster and fanart come from movie.art; "" when art or the value is null.
+                pdo.thumbnail = (movie.art == null || movie.art.poster == null) ? "" : movie.art.poster;
+                pdo.background = (movie.art == null || movie.art.fanart == null) ? "" : movie.art.fanart;
                 pdo.trailerType = MoviePosterCommon.PosterDisplayTrailerType.Movie;
                 pdo.trailerURL = (movie.trailer == null) ? "" : movie.trailer;
                 //try to get from streamdetails
