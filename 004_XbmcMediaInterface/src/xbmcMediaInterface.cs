@@ -191,8 +191,8 @@ namespace XbmcMediaInterface
         }
         /// <summary>
         /// Builds the RPC client and the event connection from the current ConnectionSettings. Any
-        /// failure, such as an address that is not a literal IP, is swallowed, and the method still
-        /// returns true.
+        /// failure, such as an address that is not a literal IP, is swallowed, and the method then
+        /// returns false.
         /// </summary>
         public bool InitInterface()
         {
@@ -217,6 +217,7 @@ namespace XbmcMediaInterface
                 tcpConnected = false;
             }
             catch {
+                return false;
             }
             return true;
         }
@@ -1995,9 +1996,17 @@ namespace XbmcMediaInterface
             XBMCRPC.Client tempxbmcRPCclient = new XBMCRPC.Client(cs.ServerAddress, cs.httpPort, cs.xbmcusername, cs.xbmcpassword);
             tempxbmcRPCclient.logtoconsole = true;
             tempxbmcRPCclient.logtofile = true;
-            // A missing or non-numeric address throws here, and nothing reports that failure to
-            // the caller.
-            IPAddress xbmcIP = IPAddress.Parse(cs.ServerAddress);
+            // A missing or non-numeric address is reported as not connected through the test
+            // connection event.
+            IPAddress xbmcIP;
+            if (!IPAddress.TryParse(cs.ServerAddress, out xbmcIP))
+            {
+                connectionStatusEventArgs failed = new connectionStatusEventArgs();
+                failed.isConnected = false;
+                failed.connectedHostProperties = "";
+                OnTestMediaPlayerConnectionStatusChanged(failed);
+                return;
+            }
             XbmcNetworking tempxbmcNetworking = new XbmcNetworking(xbmcIP, cs.httpPort, cs.jsonPort, cs.xbmcusername, cs.xbmcpassword);
             tempxbmcNetworking.xbmcConnectionStatusChanged += new System.EventHandler(this.testxbmcNetworking_xbmcConnectionStatusChanged);
             tempxbmcNetworking.ClientConnect(xbmcIP, cs.jsonPort);
