@@ -130,7 +130,7 @@ namespace PlexMediaInterface
                 pdo.plot = vid.Summary;
                 pdo.motionPosterPath = "";
                 pdo.ShowMotionPoster = false;
-                pdo.runtime = new DateTime(vid.Duration).ToShortTimeString();
+                pdo.runtime = new DateTime(vid.Duration * TimeSpan.TicksPerMillisecond).ToShortTimeString();
 
                 foreach (Role rl in vid.Roles)
                 {
@@ -232,7 +232,7 @@ namespace PlexMediaInterface
             
                 pdo.motionPosterPath = "";
                 pdo.ShowMotionPoster = false;
-                pdo.runtime = new DateTime(vid.Duration).ToShortTimeString();
+                pdo.runtime = new DateTime(vid.Duration * TimeSpan.TicksPerMillisecond).ToShortTimeString();
                 string authToken = vid.PlexServerConnection.User.AuthenticationToken;
                 // A failure while building the thumbnail link keeps the plain link set earlier.
                 try
