@@ -627,7 +627,7 @@ namespace PlexMediaInterface
         }
         /// <summary>
         /// Result rules: Playing if either the video or the track on the watched device is playing.
-        /// Paused only if both are paused. A paused video with no track therefore yields Stopped.
+        /// Otherwise Paused if either is paused. A paused video with no track therefore yields Paused.
         /// Any other state value also counts as Stopped.
         /// </summary>
         public MediaPlayerInterface.playbackStatus getPlaybackStatus()
@@ -661,7 +661,7 @@ namespace PlexMediaInterface
                     {
                         finalstatus = MediaPlayerInterface.playbackStatus.Playing;
                     }
-                    else if (trackstatus == MediaPlayerInterface.playbackStatus.Paused && videostatus == MediaPlayerInterface.playbackStatus.Paused)
+                    else if (trackstatus == MediaPlayerInterface.playbackStatus.Paused || videostatus == MediaPlayerInterface.playbackStatus.Paused)
                     {
                         finalstatus = MediaPlayerInterface.playbackStatus.Paused;
                     }
