@@ -403,11 +403,13 @@ namespace ManualNowPlayingMediaInterface
         }
 
         /// <summary>
-        /// Sets only the countdown. The count decreases only while secsTimer runs, and the timer is
-        /// started by executeCommand("start").
+        /// Sets the id, the length and the countdown. The count decreases only while secsTimer
+        /// runs, and the timer is started by executeCommand("start").
         /// </summary>
         public void startManualNowPlaying(string imdbid, int mediaLengthSecs)
         {
+            this.imdbid = imdbid;
+            this.durationSecs = mediaLengthSecs;
             this.secsRemaining = mediaLengthSecs;
             this.isPlaying = true;
         }
@@ -497,7 +499,7 @@ namespace ManualNowPlayingMediaInterface
 
                 // medialength caches the last duration seen, so PlaybackStarted is raised once per
                 // new duration rather than on every call. A change to 0 raises PlaybackStopped
-                // first.
+                // instead.
                 if (duration != medialength)
                 {
 
@@ -509,9 +511,12 @@ namespace ManualNowPlayingMediaInterface
                     }
 
                     medialength = duration;
-                    playbackEventArgs startShowingOnPoster = new playbackEventArgs();
-                    startShowingOnPoster.status = MediaPlayerInterface.playbackStatus.playing;
-                    OnPlaybackStarted(startShowingOnPoster);
+                    if (duration != 0)
+                    {
+                        playbackEventArgs startShowingOnPoster = new playbackEventArgs();
+                        startShowingOnPoster.status = MediaPlayerInterface.playbackStatus.playing;
+                        OnPlaybackStarted(startShowingOnPoster);
+                    }
                 }
 
                 // Treated as finished near the end. For 6000 s this fires once 18 s or fewer
