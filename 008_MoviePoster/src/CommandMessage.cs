@@ -34,7 +34,7 @@ namespace MoviePoster
         /// Gets or sets the parameters that this command should work with
         /// </summary>
         /// <exception cref="ArgumentOutOfRangeException">
-        ///  if the parameter array length is less than 1 byte or greater than 61 bytes
+        ///  if the parameter array length is less than 1 byte or greater than 60 bytes
         ///  </exception>
         public byte[] Parameters
         {
@@ -48,8 +48,8 @@ namespace MoviePoster
                     throw new ArgumentOutOfRangeException("value", "Paramater needs to be at least 1 byte long");
 
 
-                if (value.Length > 61)
-                    throw new ArgumentOutOfRangeException("value", "Paramater canot be longer than 61 bytes");
+                if (value.Length > 60)
+                    throw new ArgumentOutOfRangeException("value", "Paramater canot be longer than 60 bytes");
 
                 _parameters = value;
             }
