@@ -187,7 +187,11 @@ namespace MoviePoster
                     case "None":
                         // Choosing StopBits.None makes SerialPort throw when set, so this setting
                         // stops the serial send.
-                        port.StopBits = StopBits.None;
+                        try
+                        {
+                            port.StopBits = StopBits.None;
+                        }
+                        catch { return; }
                         break;
                     case "1.5":
                         port.StopBits = StopBits.OnePointFive;
