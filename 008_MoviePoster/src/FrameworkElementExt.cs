@@ -20,11 +20,13 @@ namespace MoviePoster
 
             var maxZ = panel.Children.OfType<UIElement>()
                 .Where(x => x != element)
-                .Select(x => Panel.GetZIndex(x))
+                .Select(x => (int?)Panel.GetZIndex(x))
                 .Max();
+            if (maxZ == null)
+                return;
 
             // Places the element one above the highest ZIndex among its siblings.
-            Panel.SetZIndex(element, maxZ + 1);
+            Panel.SetZIndex(element, maxZ.Value + 1);
         }
     }
 }
