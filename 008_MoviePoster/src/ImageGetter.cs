@@ -117,8 +117,10 @@ namespace MoviePoster
                 {
 
                     // FixedSize always returns a new bitmap of exactly fanartWidth x fanartHeight.
-                    // Only that result is disposed here.
-                    System.Drawing.Image defFilm = FixedSize(System.Drawing.Image.FromFile(defaultMovieFilm), PosterController.fanartWidth, PosterController.fanartHeight);
+                    // The loaded file image is disposed once resized, and the result after conversion.
+                    System.Drawing.Image defFilm;
+                    using (System.Drawing.Image rawFilm = System.Drawing.Image.FromFile(defaultMovieFilm))
+                        defFilm = FixedSize(rawFilm, PosterController.fanartWidth, PosterController.fanartHeight);
 
                     source = GetBitmapFromImage(defFilm);
                     defFilm.Dispose();
@@ -156,7 +158,9 @@ namespace MoviePoster
                 if (System.IO.File.Exists(defaultMovieFilm))
                 {
 
-                    System.Drawing.Image defFilm = FixedSize(System.Drawing.Image.FromFile(defaultMovieFilm), PosterController.fanartWidth, PosterController.fanartHeight);
+                    System.Drawing.Image defFilm;
+                    using (System.Drawing.Image rawFilm = System.Drawing.Image.FromFile(defaultMovieFilm))
+                        defFilm = FixedSize(rawFilm, PosterController.fanartWidth, PosterController.fanartHeight);
 
                     source = GetBitmapFromImage(defFilm);
                     defFilm.Dispose();
@@ -347,6 +351,8 @@ namespace MoviePoster
                 System.Net.WebResponse response = request.GetResponse();
                 System.Drawing.Image myImage = System.Drawing.Image.FromStream(response.GetResponseStream());
                 source = GetBitmapFromImage(myImage);
+                myImage.Dispose();
+                response.Close();
             }
             catch (System.Exception ex)
             {
@@ -1282,6 +1288,7 @@ namespace MoviePoster
                     {
                         System.Drawing.Image image = System.Drawing.Image.FromFile(studioImage);
                         source = GetBitmapFromImage(image);
+                        image.Dispose();
                     }
                 }
             }
@@ -1396,11 +1403,10 @@ namespace MoviePoster
                                     bi3.BeginInit();
                                     var comingsooneUri = System.IO.Path.Combine(MoviePoster.locations.defaultThemesPath, themeName, "Banners", "Animated", "Top Banner - Coming Soon.gif");
                                     bi3.UriSource = new Uri(comingsooneUri);
+                                    bi3.UriCachePolicy = new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable);
                                     bi3.EndInit();
                                     comingsoon = bi3;
-                                    comingsoon.UriSource = new Uri(comingsooneUri);
-                                    bi3.StreamSource.CopyTo(comingsoon.StreamSource);
-                                    comingsoon.UriCachePolicy = new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable);
+                                    source = comingsoon;
                                 }
                                 catch (System.Exception ex)
                                 {
@@ -1408,6 +1414,10 @@ namespace MoviePoster
                                     source = new BitmapImage(new Uri(@"/Images/Themes/Default/Banners/Coming Soon.png", UriKind.Relative));
                                     comingsoon = source;
                                 }
+                            }
+                            else
+                            {
+                                source = comingsoon;
                             }
 
                         }
@@ -1678,9 +1688,9 @@ namespace MoviePoster
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 Stream s = response.GetResponseStream();
 
-                // The stream is closed after FromStream. The decoded image may still read from its
-                // source stream later.
-                img = Image.FromStream(s);
+                // The decoded image is copied into a new bitmap, so the stream can be closed after.
+                using (Image streamImg = Image.FromStream(s))
+                    img = new Bitmap(streamImg);
                 s.Close();
 
                 return img;
@@ -1711,7 +1721,9 @@ namespace MoviePoster
 
                 image.BeginInit();
                 image.StreamSource = s;
+                image.CacheOption = BitmapCacheOption.OnLoad;
                 image.EndInit();
+                response.Close();
                 if (image.CanFreeze)
                     image.Freeze();
 
