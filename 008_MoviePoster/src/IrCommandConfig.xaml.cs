@@ -31,8 +31,8 @@ namespace MoviePoster
 
         public IrCommandConfig(irCommand command)
         {
-            // Learn mode is meant to expire after five seconds; the timer fires on a thread-pool
-            // thread and only resets the flag.
+            // Learn mode expires five seconds after Learn is clicked; the timer fires on a
+            // thread-pool thread and only resets the flag.
             timer = new System.Timers.Timer(5000);
             timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
             Command = command;
@@ -108,6 +108,8 @@ namespace MoviePoster
         private void learnButton_Click(object sender, RoutedEventArgs e)
         {
             learnMode = true;
+            timer.Stop();
+            timer.Start();
         }
 
     }
