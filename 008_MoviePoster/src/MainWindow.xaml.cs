@@ -1138,10 +1138,17 @@ namespace MoviePoster
         {
             if (show)
             {
-                // The UI thread is blocked here until the web control has loaded.
-                while (!this.MotionPosterWSC.IsLoaded)
+                // Showing is deferred until the web control has loaded.
+                if (!this.MotionPosterWSC.IsLoaded)
                 {
-                    Thread.Sleep(100);
+                    RoutedEventHandler onLoaded = null;
+                    onLoaded = delegate
+                    {
+                        this.MotionPosterWSC.Loaded -= onLoaded;
+                        ShowMotionPosterWB(true);
+                    };
+                    this.MotionPosterWSC.Loaded += onLoaded;
+                    return;
                 }
                 MotionPosterWSC.Visibility = Visibility.Visible;
                 showmouseThread(false);
@@ -1377,7 +1384,14 @@ namespace MoviePoster
                 subinterval = interval;
                 FadeOut(MetadataGrid, null);
                 PosterController.LogWriter.WriteLine("Updating UI started for " + display.title + " : " + display.imdbid);
-                clearShowTimes();
+                if (keepShowtimesOnUpdate)
+                {
+                    keepShowtimesOnUpdate = false;
+                }
+                else
+                {
+                    clearShowTimes();
+                }
                 stopTrailer();
                 currentlyPlayingFile = display.filename;
 
@@ -2178,13 +2192,13 @@ namespace MoviePoster
                 switch (rotation.ToString())
                 {
                     case "90":
-                        commandoptions.Add("vf rotate=1");
+                        commandoptions.Add("-vf rotate=1");
                         break;
                     case "180":
-                        commandoptions.Add("flip");
+                        commandoptions.Add("-flip");
                         break;
                     case "270":
-                        commandoptions.Add("vf rotate=2");
+                        commandoptions.Add("-vf rotate=2");
                         break;
                 }
 
@@ -2267,13 +2281,13 @@ namespace MoviePoster
                 switch (rotation.ToString())
                 {
                     case "90":
-                        commandoptions.Add("vf rotate=1");
+                        commandoptions.Add("-vf rotate=1");
                         break;
                     case "180":
-                        commandoptions.Add("flip");
+                        commandoptions.Add("-flip");
                         break;
                     case "270":
-                        commandoptions.Add("vf rotate=2");
+                        commandoptions.Add("-vf rotate=2");
                         break;
                 }
 
@@ -2348,13 +2362,13 @@ namespace MoviePoster
                 switch (rotation.ToString())
                 {
                     case "90":
-                        commandoptions.Add("vf rotate=1");
+                        commandoptions.Add("-vf rotate=1");
                         break;
                     case "180":
-                        commandoptions.Add("flip");
+                        commandoptions.Add("-flip");
                         break;
                     case "270":
-                        commandoptions.Add("vf rotate=2");
+                        commandoptions.Add("-vf rotate=2");
                         break;
                 }
 
@@ -2413,13 +2427,13 @@ namespace MoviePoster
                     switch (rotation.ToString())
                     {
                         case "90":
-                            commandoptions.Add("vf rotate=1");
+                            commandoptions.Add("-vf rotate=1");
                             break;
                         case "180":
-                            commandoptions.Add("flip");
+                            commandoptions.Add("-flip");
                             break;
                         case "270":
-                            commandoptions.Add("vf rotate=2");
+                            commandoptions.Add("-vf rotate=2");
                             break;
                     }
 
@@ -2924,17 +2938,17 @@ namespace MoviePoster
                             {
                                 if (dlg.ShowDialog() == Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult.Ok)
                                 {
-                                    Microsoft.WindowsAPICodePack.Shell.ShellContainer selectedItem = null;
+                                    Microsoft.WindowsAPICodePack.Shell.ShellObject selectedItem = null;
                                     try
                                     {
-                                        selectedItem = dlg.FileAsShellObject as Microsoft.WindowsAPICodePack.Shell.ShellContainer;
+                                        selectedItem = dlg.FileAsShellObject;
                                     }
                                     catch
                                     {
                                         System.Windows.MessageBox.Show("Error: Could not create a ShellObject from the selected item");
                                     }
-                                    // A selected item that is not a shell container leaves an
-                                    // empty path. An empty path is still passed to the download.
+                                    // The selected file is where the download is saved. A
+                                    // missing item leaves an empty path, still passed on.
                                     filePath = selectedItem != null ? selectedItem.ParsingName : String.Empty;
                                 }
                             }
@@ -3070,6 +3084,9 @@ namespace MoviePoster
             ShowtimeCount = 0;
         }
 
+        private bool keepShowtimesOnUpdate;
+        private Thread scrollthread2;
+
         public void displayShowTimes(List<ShowtimeBox.ShowTimeObject> showtimelist)
         {
             this.Dispatcher.Invoke(new Action(() =>
@@ -3077,6 +3094,8 @@ namespace MoviePoster
                 // The count is reset and rebuilt from the list. The scroll loop uses it to know
                 // when to wrap.
                 ShowtimeCount = 0;
+                clearShowTimesProcess();
+                keepShowtimesOnUpdate = true;
                 showShowtimeInfo();
                 foreach (ShowtimeBox.ShowTimeObject showtime in showtimelist)
                 {
@@ -3095,7 +3114,14 @@ namespace MoviePoster
             }));
             try
             {
-                Thread scrollthread2 = new Thread(new ThreadStart(scroll));
+                scrollthread2.Abort();
+            }
+            catch
+            {
+            }
+            try
+            {
+                scrollthread2 = new Thread(new ThreadStart(scroll));
                 scrollthread2.Start();
             }
             catch
