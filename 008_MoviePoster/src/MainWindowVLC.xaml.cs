@@ -128,6 +128,7 @@ namespace MoviePoster
 
         //showtimes thing
         bool _scrollerReady = true;
+        Thread scrollingThread;
 
 
         public MainWindowVLC(PosterController con)
@@ -1952,13 +1953,13 @@ namespace MoviePoster
                     case "0":
                         break;
                     case "90":
-                        parameters.Add("vf rotate=1");
+                        parameters.Add("-vf rotate=1");
                         break;
                     case "180":
-                        parameters.Add("flip");
+                        parameters.Add("-flip");
                         break;
                     case "270":
-                        parameters.Add("vf rotate=2");
+                        parameters.Add("-vf rotate=2");
                         break;
                     default:
                         break;
@@ -2540,17 +2541,17 @@ namespace MoviePoster
 
                                 if (result2 == CommonFileDialogResult.Ok)
                                 {
-                                    ShellContainer selection = null;
+                                    ShellObject selection = null;
                                     try
                                     {
-                                        selection = dialog.FileAsShellObject as ShellContainer;
+                                        selection = dialog.FileAsShellObject;
                                     }
                                     catch
                                     {
                                         MessageBox.Show("Error: Could not create a ShellObject from the selected item");
                                     }
-                                    // Only a folder selection gives a path. A plain file, or a
-                                    // cancelled dialog, leaves savePath empty, and that empty path
+                                    // The selected file is where the download is saved. A
+                                    // cancelled dialog leaves savePath empty, and that empty path
                                     // is still passed to downloadFile.
                                     savePath = (selection != null) ? selection.ParsingName : string.Empty;
                                 }
@@ -2983,8 +2984,10 @@ namespace MoviePoster
             {
                 // Scrolling runs on its own thread because scroll() sleeps 10 s between steps.
                 // Each offset change is marshalled back to the dispatcher.
-                var scrolling = new Thread(scroll);
-                scrolling.Start();
+                if (scrollingThread != null)
+                    scrollingThread.Abort();
+                scrollingThread = new Thread(scroll);
+                scrollingThread.Start();
             }
             catch { }
 
