@@ -377,9 +377,12 @@ namespace MoviePoster
             }
             catch
             { }
-            // This handler can be raised from a plugin thread. It sets IsEnabled directly, while
-            // only the text updates are marshalled to the dispatcher.
-            testButton.IsEnabled = true;
+            // This handler can be raised from a plugin thread, so the IsEnabled change and the
+            // text updates are all marshalled to the dispatcher.
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                testButton.IsEnabled = true;
+            }));
             if (isConnected)
             {
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
