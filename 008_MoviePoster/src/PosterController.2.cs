@@ -226,7 +226,7 @@ namespace MoviePoster
             }
             catch (Exception e)
             {
-                LogWriter.WriteLine("Error opening settings! : " + e.Message + " " + e.InnerException.Message);
+                LogWriter.WriteLine("Error opening settings! : " + e.Message + " " + e.InnerException?.Message);
             }
         }
 
@@ -248,6 +248,10 @@ namespace MoviePoster
         private void Completed(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             string alert = "The update file has been successfully downloaded. Please manually update." + Environment.NewLine + " View the included changelog or visit http://updates.example for information on the newest release.";
+            if (e.Cancelled || e.Error != null)
+            {
+                alert = "There was an error downloading, try again later.";
+            }
             ni.BalloonTipText = alert;
             ni.ShowBalloonTip(5000);
         }       
@@ -262,12 +266,15 @@ namespace MoviePoster
                     cachePosterFromTMDB(p.imdbid);
                 }
                 nfo_tools.downloadtrailer(statusMessages, p, YouTubeFormats.getFormatFromCode(Properties.Settings.Default.TrailerDownloadFmt), Properties.Settings.Default.YTDLExtraParams);
-                downloadsInProgress--;                
                 TrailerDownloader.removeFromSavedDownloadQueue(locations.downloadQueueLocation, p);
             }
             catch(Exception e)
             {
                 LogWriter.WriteLine("Error saving trailer for " + p.title + " to cache: " + e.Message);
+            }
+            finally
+            {
+                downloadsInProgress--;
             }
         }
 
