@@ -410,6 +410,7 @@ namespace MoviePoster
                     catch { }
                     if (Settings.Default.useCustomList)
                     {
+                        customs.Clear();
                         foreach (string listname in Settings.Default.activeCustomLists)
                         {
                             customList s = new customList(Path.Combine(MoviePoster.locations.listLocation, listname + ".txt"));
@@ -712,6 +713,7 @@ namespace MoviePoster
                 catch (Exception E)
                 {
                     tmdb = null;
+                    if (E is ThreadAbortException) refreshinprogress = false;
                 }
 
                 try
@@ -727,6 +729,7 @@ namespace MoviePoster
                 catch (Exception E)
                 {
                     LogWriter.WriteLine("Error in LOH GargabeCollection");
+                    if (E is ThreadAbortException) refreshinprogress = false;
                 }
                 refreshinprogress = false;
             }
@@ -857,7 +860,10 @@ namespace MoviePoster
 
                 Random rnd3 = new Random();
                 int selection1 = rnd3.Next(objs.Count);
-                movieDetails = nfo_tools.getPosterDisplayObjectFromCache(objs.ElementAt(selection1).posterid, true, null);
+                if (objs.Count > 0)
+                {
+                    movieDetails = nfo_tools.getPosterDisplayObjectFromCache(objs.ElementAt(selection1).posterid, true, null);
+                }
             }
             else if (Settings.Default.getPostersFromCache)
             {
