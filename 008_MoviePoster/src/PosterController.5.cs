@@ -368,19 +368,22 @@ namespace MoviePoster
                 }
                 result = true;
             }
-            // The previous trailer thread is aborted again, just before its replacement starts, so
-            // that at most one waits to play.
-            try { autoPlayTrailerThread.Abort(); } catch { }
-            ThreadStart start = delegate ()
+            if (posterStatus != PosterDisplayHeader.Trailer)
             {
-                autoPlayTrailer(display);
+                // The previous trailer thread is aborted again, just before its replacement starts, so
+                // that at most one waits to play.
+                try { autoPlayTrailerThread.Abort(); } catch { }
+                ThreadStart start = delegate ()
+                {
+                    autoPlayTrailer(display);
 
-            };
+                };
 
-            autoPlayTrailerThread = new System.Threading.Thread(start);
-            autoPlayTrailerThread.Start();
-            posterStatus = PosterDisplayHeader.Coming_Soon;
-            display.header = posterStatus;
+                autoPlayTrailerThread = new System.Threading.Thread(start);
+                autoPlayTrailerThread.Start();
+                posterStatus = PosterDisplayHeader.Coming_Soon;
+                display.header = posterStatus;
+            }
 
             foreach (displayGroup d in DisplayGroups)
             {
@@ -764,7 +767,7 @@ namespace MoviePoster
 
             }
             //check if we need to load the motion poster
-            if (title.motionPosterPath == null || title.motionPosterPath.Length <= 3)//if its null or empty so we need to load it
+            if (artLocation.Length > 0 && (title.motionPosterPath == null || title.motionPosterPath.Length <= 3))//if its null or empty so we need to load it
             {
                 List<string> motionPosters = Directory.GetFiles(artLocation, "*-motionposter*").ToList();
                 if (motionPosters.Count > 0)
@@ -774,7 +777,7 @@ namespace MoviePoster
                     title.ShowMotionPoster = Properties.Settings.Default.UseMotionPosters;
                 }
             }
-            if (title.themeAudioPath == null || title.themeAudioPath.Length <= 3)//if its null or empty so we need to load it
+            if (artLocation.Length > 0 && (title.themeAudioPath == null || title.themeAudioPath.Length <= 3))//if its null or empty so we need to load it
             {
                 List<string> themeAudios = Directory.GetFiles(artLocation, "*theme.mp3*").ToList();
                 if (themeAudios.Count > 0)
