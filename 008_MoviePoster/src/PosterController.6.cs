@@ -78,7 +78,7 @@ namespace MoviePoster
                     {
                         // updateDisplayFromTMDB is retried as long as NotViewedPosters has
                         // entries. When it is empty, a refresh thread is started only if a new
-                        // poster list has been downloaded, and the loop keeps checking.
+                        // poster list has been downloaded, and the loop ends.
                         bool updateSuccessful = updateDisplayFromTMDB(group, true);
 
                         while (!updateSuccessful)
@@ -93,6 +93,7 @@ namespace MoviePoster
                                 {
                                     startRefreshDisplayObjectThread();
                                 }
+                                break;
                             }
                         }
                     }
@@ -228,7 +229,10 @@ namespace MoviePoster
                         // Frozen WPF bitmaps can be read from other threads, and the views are
                         // updated through InvokeDisplayUpdate. The fanart is checked for null and
                         // CanFreeze first.
-                        playing.poster.Freeze();
+                        if (playing.poster != null && playing.poster.CanFreeze)
+                        {
+                            playing.poster.Freeze();
+                        }
                         playing.fanartImage = ImageGetter.GetBitmapFromImage(art.fanartImage);
                         if (playing.fanartImage != null && playing.fanartImage.CanFreeze)
                         {
@@ -353,12 +357,12 @@ namespace MoviePoster
                         updateDisplayFromPlugin(display);
                         updateSuccessful = true;
                     }
-                    bool updateComplete = false;
+                    bool updateComplete = true;
                     foreach (displayGroup dg in DisplayGroups)
                     {
                         foreach (IMoviePosterView mpv in dg.views)
                         {
-                            updateComplete = mpv.isUpdateComplete();
+                            updateComplete &= mpv.isUpdateComplete();
                         }
                     }
 
@@ -366,11 +370,12 @@ namespace MoviePoster
                     // update is complete.
                     while (!updateComplete)
                     {
+                        updateComplete = true;
                         foreach (displayGroup dg in DisplayGroups)
                         {
                             foreach (IMoviePosterView mpv in dg.views)
                             {
-                                updateComplete = mpv.isUpdateComplete();
+                                updateComplete &= mpv.isUpdateComplete();
                             }
                         }
                         System.Threading.Thread.Sleep(100);
