@@ -39,7 +39,7 @@ namespace MoviePoster
                     //check that there's something playing on our plugins
                     bool idle = false;
                     // Only plugins that are active and report more than one host property are
-                    // checked; one stopped player is enough to take the plugin path.
+                    // checked; one player that is not stopped is enough to take the plugin path.
                     foreach (MediaPlayerInterface.MediaPlayerInterface.IMediaPlayerInterface mp in activePlugins)
                     {
                         if (mp != null)
@@ -49,7 +49,7 @@ namespace MoviePoster
                                 if (mp.getConnectedHostProperties().Result.Length > 1)
                                 {
                                     playbackStatus status = mp.getPlaybackStatus();
-                                    if (status == playbackStatus.Stopped)
+                                    if (status != playbackStatus.Stopped)
                                     {
                                         idle = true;
                                     }
