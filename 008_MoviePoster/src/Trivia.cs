@@ -67,7 +67,8 @@ namespace MoviePoster
                         if (File.Exists(possRelatedMovies))
                         {
                             customListXML relatedList = new customListXML(possRelatedMovies,true);                           
-                            relatedList.getCustomList();
+                            foreach (posterListObject aList in relatedList.getCustomList())
+                                returnVal.Add(aList);
                         }
                 }
             return returnVal;
