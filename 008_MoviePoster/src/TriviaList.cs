@@ -88,10 +88,14 @@ namespace MoviePoster
                             {
                                 // Siblings get lowercase suffixes and the same extension; e.g.
                                 // trivia\film_Q.png yields trivia\film_a.png, film_q.png,
-                                // film_c.png and film_b.png.
+                                // film_c.png and film_b.png. The _a, _q and _c names then take
+                                // the spelling of a listed file that matches them ignoring case.
                                 string answerPath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_a" + ext;
                                 string qPath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_q" + ext;
+                                answerPath = strings.FirstOrDefault(s => string.Equals(s, answerPath, StringComparison.OrdinalIgnoreCase)) ?? answerPath;
+                                qPath = strings.FirstOrDefault(s => string.Equals(s, qPath, StringComparison.OrdinalIgnoreCase)) ?? qPath;
                                 string clue0Path = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_c" + ext;
+                                clue0Path = strings.FirstOrDefault(s => string.Equals(s, clue0Path, StringComparison.OrdinalIgnoreCase)) ?? clue0Path;
                                 string answer2Path= withoutExtens.Substring(0, withoutExtens.Length - 2) + "_b" + ext;
                                 
 
@@ -128,6 +132,7 @@ namespace MoviePoster
                                     for (int k = 0; k < stringsCount; k++)
                                     {
                                         string cluePath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_c" + k + ext;
+                                        cluePath = strings.FirstOrDefault(s => string.Equals(s, cluePath, StringComparison.OrdinalIgnoreCase)) ?? cluePath;
                                         if (File.Exists(cluePath))
                                         {
                                             if (!clues.Contains(cluePath))
@@ -303,11 +308,11 @@ namespace MoviePoster
                                 // Here answerPath ends up holding the _q name and qPath the _c
                                 // name.
                                 string answerPath = theString.Replace("_A", "_Q");
-                                answerPath = theString.Replace("_a", "_q");
+                                answerPath = answerPath.Replace("_a", "_q");
                                 string qPath = theString.Replace("_A", "_C");
-                                qPath = theString.Replace("_a", "_c");
+                                qPath = qPath.Replace("_a", "_c");
                                 string answer2PAth = theString.Replace("_A", "_B");
-                                answer2PAth = theString.Replace("_a", "_b");
+                                answer2PAth = answer2PAth.Replace("_a", "_b");
 
                                 if (File.Exists(answerPath))
                                 {
@@ -332,7 +337,7 @@ namespace MoviePoster
                                     for (int k = 0; k < stringsCount; k++)
                                     {
                                         string cluePath = theString.Replace("_A", "_C" + k);
-                                        cluePath = theString.Replace("_a", "_c" + k);
+                                        cluePath = cluePath.Replace("_a", "_c" + k);
                                         if (File.Exists(cluePath))
                                         {
                                             if(!clues.Contains(cluePath))
