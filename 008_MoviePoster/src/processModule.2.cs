@@ -20,8 +20,8 @@ namespace MoviePoster {
                                 trailerImg = "trailer.png";
                             }
                             userRating = System.Convert.ToString(result2.userRating);
-                            resultHtml += "<li class=\"movie\"  id=\"" + result2.imdbid + "\"  title=\"" + result2.title + "\">" +
-                                "<a class=\"title\" href=\"#\"><img class=\"lazy\" data-original=\"/temp/" + result2.thumbnail + "\"" + " src=\"transparent.png\" height=\"100\" /> <h3>" + result2.title + " </h3>" +
+                            resultHtml += "<li class=\"movie\"  id=\"" + result2.imdbid + "\"  title=\"" + System.Net.WebUtility.HtmlEncode(result2.title) + "\">" +
+                                "<a class=\"title\" href=\"#\"><img class=\"lazy\" data-original=\"/temp/" + result2.thumbnail + "\"" + " src=\"transparent.png\" height=\"100\" /> <h3>" + System.Net.WebUtility.HtmlEncode(result2.title) + " </h3>" +
                                                                                                           "<p><img class=\"lazy\" data-original=\"" + trailerImg + "\"" + " src=\"transparent.png\" height=\"30\" /> <h3>User Rating: "
                                                                                                           + userRating + " " + rating + " </h3></p></a>" +
                                 "<a href='#' class='confirm_delete'>Options</a></li>";
@@ -70,6 +70,7 @@ namespace MoviePoster {
                             id = movie.posterid;
                             title = string.IsNullOrWhiteSpace(movie.title) ? movie.posterid : movie.title;
                         }
+                        title = System.Net.WebUtility.HtmlEncode(title);
                         resultHtml += "<li class=\"movie\"  id=\"" + id + "\"  title=\"" + title + "\">" +
                             "<a class=\"title\" href=\"#\"><img data-original=\"/temp/" + thumb + "\"" + "  src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + title + " </h3></a>" +
                             "<a href='#' class='confirm_delete'>Delete</a></li>";
@@ -117,7 +118,7 @@ namespace MoviePoster {
                     if (match.Groups.Count == 3) {
                         var command = match.Groups[1].Value;
                         var path = System.Net.WebUtility.UrlDecode(match.Groups[2].Value);
-                        resultHtml = path;
+                        resultHtml = System.Net.WebUtility.HtmlEncode(path);
                     }
                 }
                 html = html.Replace("{listName}", resultHtml);
@@ -165,6 +166,7 @@ namespace MoviePoster {
                                 id = item.posterid;
                                 title = string.IsNullOrWhiteSpace(item.title) ? item.posterid : item.title;
                             }
+                            title = System.Net.WebUtility.HtmlEncode(title);
                             resultHtml += "<li class=\"movie\"  id=\"" + id + "\"  title=\"" + title + "\">" +
                                 "<a class=\"title\" href=\"#\"><img data-original=\"/temp/" + thumb + "\"" + " src=\"black.jpg\" height=\"100\" class=\"lazy\"/> <h3>" + title + " </h3></a>" +
                                 "<a href='#' class='confirm_delete'>Delete</a></li>";
@@ -176,7 +178,7 @@ namespace MoviePoster {
                 }
 
                 html = html.Replace("{0}", resultHtml);
-                html = html.Replace("{listName}", list);
+                html = html.Replace("{listName}", System.Net.WebUtility.HtmlEncode(list));
                 context.Response.Status = System.Net.HttpStatusCode.OK;
                 var buffer = System.Text.Encoding.UTF8.GetBytes(html);
                 context.Response.Body.Write(buffer, 0, buffer.Length);
