@@ -58,6 +58,8 @@ namespace MoviePoster
                             width = parameters[1];
                             height = parameters[2];
                         }
+                        if (!isSafeSizeValue(width)) width = "'auto'";
+                        if (!isSafeSizeValue(height)) height = "0";
                     }
                 }
 
@@ -67,7 +69,7 @@ namespace MoviePoster
             viewConfig = new displayConfig();
             int id = Convert.ToInt32(displayid); 
 
-            Dispatcher.CurrentDispatcher.Invoke((Action)(() => {
+            Application.Current.Dispatcher.Invoke((Action)(() => {
 
                 foreach (displayGroup group in controller.DisplayGroups)
                 {
@@ -177,7 +179,7 @@ namespace MoviePoster
                     break;
             }
             string outputhtml = viewHTML.Replace("{imdb}", displayid);
-            outputhtml = outputhtml.Replace("{title}", pdo.title);
+            outputhtml = outputhtml.Replace("{title}", WebUtility.HtmlEncode(pdo.title));
             outputhtml = outputhtml.Replace("{displayid}", displayid);
             outputhtml = outputhtml.Replace("{tagline}", pdo.tagline);
             string channels = "";
@@ -352,6 +354,8 @@ namespace MoviePoster
                         width = parameters[1];
                         height = parameters[2];
                     }
+                    if (!isSafeSizeValue(width)) width = "'auto'";
+                    if (!isSafeSizeValue(height)) height = "0";
                 }
             }
 
@@ -363,7 +367,7 @@ namespace MoviePoster
             int id = Convert.ToInt32(displayid);
 
 
-            Dispatcher.CurrentDispatcher.Invoke((Action)(() => {
+            Application.Current.Dispatcher.Invoke((Action)(() => {
 
                 foreach (displayGroup group in controller.DisplayGroups)
                 {
@@ -426,7 +430,7 @@ namespace MoviePoster
                     break;
             }
             string outputhtml = viewHTML.Replace("{imdb}", displayid);
-            outputhtml = outputhtml.Replace("{title}", pdo.title);
+            outputhtml = outputhtml.Replace("{title}", WebUtility.HtmlEncode(pdo.title));
             outputhtml = outputhtml.Replace("{displayid}", displayid);
             outputhtml = outputhtml.Replace("{tagline}", pdo.tagline);
             string channels = "";
@@ -598,9 +602,9 @@ namespace MoviePoster
                         }
                         string ischecked = "";
                         if (list.Contains(pdo.imdbid)) ischecked = "checked";
-                        movielist = movielist + "<fieldset  title='" + pdo.title + "' data-role='controlgroup'>\r\n";
+                        movielist = movielist + "<fieldset  title='" + WebUtility.HtmlEncode(pdo.title) + "' data-role='controlgroup'>\r\n";
                         movielist = movielist + "<li><input type='checkbox' id='" + pdo.imdbid + "' class='custom' " + ischecked + "/>\r\n";
-                        movielist = movielist + "<label for='" + pdo.imdbid + "'> " + pdo.title + " <img align= 'left' data-original=\"/temp/" + pdo.thumbnail + "\" src=\"black.jpg\" height=\"100\" class = \"lazy\"/></label>\r\n";
+                        movielist = movielist + "<label for='" + pdo.imdbid + "'> " + WebUtility.HtmlEncode(pdo.title) + " <img align= 'left' data-original=\"/temp/" + pdo.thumbnail + "\" src=\"black.jpg\" height=\"100\" class = \"lazy\"/></label>\r\n";
                         movielist += "</li></fieldset>\r\n";
                     }
                 }
@@ -608,7 +612,7 @@ namespace MoviePoster
             }
 
             string output =webpage.Replace("{0}", movielist);
-            output = output.Replace("{listName}", listId);
+            output = output.Replace("{listName}", WebUtility.HtmlEncode(listId));
 
 
             context.Response.Status = HttpStatusCode.OK;
@@ -661,9 +665,9 @@ namespace MoviePoster
                     }
                     string ischecked = "";
                     if (blackListedMovies.contains(pdo.imdbid)) ischecked = "checked";
-                    movielist = movielist + "<fieldset  title='" + pdo.title + "' data-role='controlgroup'>\r\n";
+                    movielist = movielist + "<fieldset  title='" + WebUtility.HtmlEncode(pdo.title) + "' data-role='controlgroup'>\r\n";
                     movielist = movielist + "<li><input type='checkbox' id='" + pdo.imdbid + "' class='custom' " + ischecked + "/>\r\n";
-                    movielist = movielist + "<label for='" + pdo.imdbid + "'> " + pdo.title + " <img align= 'left' data-original=\"/temp/" + pdo.thumbnail + "\" src=\"black.jpg\" height=\"100\" class = \"lazy\"/></label>\r\n";
+                    movielist = movielist + "<label for='" + pdo.imdbid + "'> " + WebUtility.HtmlEncode(pdo.title) + " <img align= 'left' data-original=\"/temp/" + pdo.thumbnail + "\" src=\"black.jpg\" height=\"100\" class = \"lazy\"/></label>\r\n";
                     movielist += "</li></fieldset>\r\n";
                 }
                 catch { }
@@ -696,7 +700,7 @@ namespace MoviePoster
                 {
                     PosterDisplayObject pdo = PosterUtilities.nfo_tools.getPosterDisplayObjectFromCache(data.imdbid, false);
                     PosterUtilities.nfo_tools.saveExtraArtThumb(pdo);
-                    listItem = listItem + "<li class=\"movie\"  id=\"" + data.showtimeguid + "\"  title='" + pdo.title + "' text-align:\"right\" \"><a class=\"title\" href=\"#\"><img class=\"lazy\" data-original=\"/temp/" + pdo.banner + "\" src=\"black.jpg\" height=\"100\" /><div style=\"text-align:right\"> <h3>" + pdo.title + " </h3><p>" + data.showtimeData.ShowtimeText + "</p></div></a><a href='#' class='confirm_delete'>Options</a></li>";
+                    listItem = listItem + "<li class=\"movie\"  id=\"" + data.showtimeguid + "\"  title='" + WebUtility.HtmlEncode(pdo.title) + "' text-align:\"right\" \"><a class=\"title\" href=\"#\"><img class=\"lazy\" data-original=\"/temp/" + pdo.banner + "\" src=\"black.jpg\" height=\"100\" /><div style=\"text-align:right\"> <h3>" + pdo.title + " </h3><p>" + data.showtimeData.ShowtimeText + "</p></div></a><a href='#' class='confirm_delete'>Options</a></li>";
                 }
                 catch { }
             }
@@ -808,6 +812,10 @@ namespace MoviePoster
             return ProcessingResult.Stop;
 
             
+        }
+        private static bool isSafeSizeValue(string value)
+        {
+            return Regex.IsMatch(value, @"^('[A-Za-z0-9.%]*'|[A-Za-z0-9.%]+)$");
         }
         private static bool isInsideFolder(string path, string baseFolder)
         {
