@@ -649,6 +649,7 @@ namespace MoviePoster
         }
         private ProcessingResult handleUpdateDisplayGroupDetailsJSON(RequestContext context)
         {
+            bool failed = false;
             if (context.HttpContext.Stream.CanRead)
             {
                 // The request body is cast to MemoryStream. A body of any other stream type throws
@@ -695,13 +696,14 @@ namespace MoviePoster
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error parsing update displaygroup json: " + ex.Message);
+                    failed = true;
                 }
             }
 
-            // Success is reported whenever the request gets this far, even if parsing failed or no
-            // group matched. The outcome only shows in the console output.
-            var json = JsonConvert.SerializeObject("Success");
-            context.Response.Status = HttpStatusCode.OK;
+            // Success is reported unless parsing or the update failed, even if no group matched.
+            // A failure is reported as "Error" with status BadRequest.
+            var json = JsonConvert.SerializeObject(failed ? "Error" : "Success");
+            context.Response.Status = failed ? HttpStatusCode.BadRequest : HttpStatusCode.OK;
             context.Response.Reason = "";
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
@@ -715,6 +717,7 @@ namespace MoviePoster
 
         private ProcessingResult handleUpdateDisplayDetailsJSON(RequestContext context)
         {
+            bool failed = false;
             if (context.HttpContext.Stream.CanRead)
             {
                 StreamReader reader = new StreamReader((MemoryStream)context.HttpContext.Request.Body);
@@ -757,13 +760,14 @@ namespace MoviePoster
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error parsing update display json: " + ex.Message);
+                    failed = true;
                 }
             }
 
-            // As with display groups, the reply is always "Success" with status OK, whatever the
-            // parse or update did.
-            var json = JsonConvert.SerializeObject("Success");
-            context.Response.Status = HttpStatusCode.OK;
+            // As with display groups, the reply is "Success" with status OK unless the parse or
+            // update failed, in which case it is "Error" with status BadRequest.
+            var json = JsonConvert.SerializeObject(failed ? "Error" : "Success");
+            context.Response.Status = failed ? HttpStatusCode.BadRequest : HttpStatusCode.OK;
             context.Response.Reason = "";
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
