@@ -63,7 +63,8 @@ namespace MoviePoster
                     existingPDO.imdbid = (string)updateData.SelectToken("imdbid");
                     existingPDO.title = (string)updateData.SelectToken("title");
                     existingPDO.mpaaRating = (string)updateData.SelectToken("mpaaRating");
-                    existingPDO.mpaaRating = (string)updateData.SelectToken("mpaaimage");
+                    if (existingPDO.mpaaRating == null)
+                        existingPDO.mpaaRating = (string)updateData.SelectToken("mpaaimage");
                     existingPDO.poster = new BitmapImage();
                     existingPDO.posterPathList = new List<string>();
                     existingPDO.thumbnail = (string)updateData.SelectToken("poster");
