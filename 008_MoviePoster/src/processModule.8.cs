@@ -37,9 +37,9 @@ namespace MoviePoster {
                     if (ps.pluginName == selectedplugin) {
                         foreach (MediaPlayerInterface.MediaPlayerSetting s in ps.settingsList) {
                             try {
-                                string value = s.settingData;
-                                string desc = s.settingDescription;
-                                string readable = s.settingName;
+                                string value = WebUtility.HtmlEncode(s.settingData);
+                                string desc = WebUtility.HtmlEncode(s.settingDescription);
+                                string readable = WebUtility.HtmlEncode(s.settingName);
                                 string type = s.datatype;
                                 switch (type) {
                                     case "string":
