@@ -141,6 +141,7 @@ namespace MoviePoster
         private int _usedTimes;
         private Timer posterTimer = new Timer();
         private bool _scrollerReady = true;
+        private Thread showtimeScrollThread;
         
         #region Main
 
@@ -1333,8 +1334,8 @@ namespace MoviePoster
         #endregion
 
         /// <summary>
-        /// Both branches load "." and hide the web control. Showing it is done by setting Source
-        /// elsewhere.
+        /// The false branch loads "." and hides the web control. The true branch only makes it
+        /// visible; its Source is set elsewhere.
         /// </summary>
         private void ShowMotionPosterWB(bool show)
         {
@@ -1343,9 +1344,7 @@ namespace MoviePoster
                 switch (show)
                 {
                     case true:
-                        MotionPosterWSC.LoadHTML(@".");
-                        
-                        MotionPosterWSC.Visibility = Visibility.Hidden;
+                        MotionPosterWSC.Visibility = Visibility.Visible;
 
                         break;
                     case false:
@@ -2209,13 +2208,13 @@ namespace MoviePoster
                 {
                     case "90":
 
-                        extraArgs.Add("vf rotate=1"); //1 to rotate 90 clckwise
+                        extraArgs.Add("-vf rotate=1"); //1 to rotate 90 clckwise
                         break;
                     case "180":
-                        extraArgs.Add("flip");
+                        extraArgs.Add("-flip");
                         break;
                     case "270":
-                        extraArgs.Add("vf rotate=2"); //2 to rotate 90 counter clockwise
+                        extraArgs.Add("-vf rotate=2"); //2 to rotate 90 counter clockwise
                         break;
                     default:
                         break;
@@ -2290,13 +2289,13 @@ namespace MoviePoster
                 {
                     case "90":
 
-                        extraArgs.Add("vf rotate=1"); //1 to rotate 90 clckwise
+                        extraArgs.Add("-vf rotate=1"); //1 to rotate 90 clckwise
                         break;
                     case "180":
-                        extraArgs.Add("flip");
+                        extraArgs.Add("-flip");
                         break;
                     case "270":
-                        extraArgs.Add("vf rotate=2"); //2 to rotate 90 counter clockwise
+                        extraArgs.Add("-vf rotate=2"); //2 to rotate 90 counter clockwise
                         break;
                     default:
                         break;
@@ -2364,13 +2363,13 @@ namespace MoviePoster
                 switch (rotation.ToString())
                 {
                     case "90":
-                        extraArgs.Add("vf rotate=1"); //1 to rotate 90 clckwise
+                        extraArgs.Add("-vf rotate=1"); //1 to rotate 90 clckwise
                         break;
                     case "180":
-                        extraArgs.Add("flip");
+                        extraArgs.Add("-flip");
                         break;
                     case "270":
-                        extraArgs.Add("vf rotate=2"); //2 to rotate 90 counter clockwise
+                        extraArgs.Add("-vf rotate=2"); //2 to rotate 90 counter clockwise
                         break;
                     default:
                         break;
@@ -2430,13 +2429,13 @@ namespace MoviePoster
                     switch (rotation.ToString())
                     {
                         case "90":
-                            extraArgs.Add("vf rotate=1"); //1 to rotate 90 clckwise
+                            extraArgs.Add("-vf rotate=1"); //1 to rotate 90 clckwise
                             break;
                         case "180":
-                            extraArgs.Add("flip");
+                            extraArgs.Add("-flip");
                             break;
                         case "270":
-                            extraArgs.Add("vf rotate=2"); //2 to rotate 90 counter clockwise
+                            extraArgs.Add("-vf rotate=2"); //2 to rotate 90 counter clockwise
                             break;
                         default:
                             break;
@@ -2972,17 +2971,17 @@ namespace MoviePoster
                                 CommonFileDialogResult result = dialog.ShowDialog();
                                 if (result == CommonFileDialogResult.Ok)
                                 {
-                                    Microsoft.WindowsAPICodePack.Shell.ShellContainer container = null;
+                                    Microsoft.WindowsAPICodePack.Shell.ShellObject container = null;
                                     try
                                     {
-                                        container = dialog.FileAsShellObject as Microsoft.WindowsAPICodePack.Shell.ShellContainer;
+                                        container = dialog.FileAsShellObject;
                                     }
                                     catch
                                     {
                                         MessageBox.Show("Error: Could not create a ShellObject from the selected item");
                                     }
-                                    // Only a selected folder yields a path. A cancelled dialog, or
-                                    // a non-container item, passes an empty path to downloadFile.
+                                    // The selected file is where the download is saved. A
+                                    // cancelled dialog passes an empty path to downloadFile.
                                     fullDownloadPath = container != null ? container.ParsingName : string.Empty;
                                 }
 
@@ -3167,9 +3166,13 @@ namespace MoviePoster
                     }
                 }
 
-                // scroll never returns, so it gets its own thread.
-                Thread thrd = new Thread(new ThreadStart(scroll));
-                thrd.Start();
+                // scroll never returns, so it gets its own background thread, started only once.
+                if (showtimeScrollThread == null || !showtimeScrollThread.IsAlive)
+                {
+                    showtimeScrollThread = new Thread(new ThreadStart(scroll));
+                    showtimeScrollThread.IsBackground = true;
+                    showtimeScrollThread.Start();
+                }
             }
 
             catch
