@@ -124,7 +124,7 @@ namespace MoviePoster
         void updateConnectionStatus(MediaPlayerInterface.connectionStatusEventArgs e)
         {
             string json = JsonConvert.SerializeObject(e);
-            comandList.Add("UpdateConnectionStatusJSON(" + json + " )");
+            lock (comandList) comandList.Add("UpdateConnectionStatusJSON(" + json + " )");
         }
 
         void controller_newPostersReady(object sender, EventArgs e)
@@ -156,6 +156,7 @@ namespace MoviePoster
             PosterDisplayObject poster = new PosterDisplayObject();
             poster.header = PosterDisplayHeader.Theater;
             poster.tagline = Properties.Settings.Default.TheaterInfoTagline;
+            lock (comandList)
             if (comandList.Count > 0)
             {
                 comandList.Clear();
@@ -171,7 +172,7 @@ namespace MoviePoster
 
             string json = JsonConvert.SerializeObject(p);
 
-            comandList.Add("UpdatePoster(" + json + ")");
+            lock (comandList) comandList.Add("UpdatePoster(" + json + ")");
         }
 
         /// <summary>
@@ -214,7 +215,7 @@ namespace MoviePoster
         {
             if (ShowTrilersOnThisDisplay)
             {
-                comandList.Add("ShowTrailerForCurrent()");
+                lock (comandList) comandList.Add("ShowTrailerForCurrent()");
             }
         }
 
@@ -224,7 +225,7 @@ namespace MoviePoster
             {
                 // URLs and message text are pasted in raw, with no quotes or escaping, so the page
                 // has to read the argument text as it arrives.
-                comandList.Add("ShowTrailer(" + trailerUrl + ")");
+                lock (comandList) comandList.Add("ShowTrailer(" + trailerUrl + ")");
             }
         }
 
@@ -240,30 +241,30 @@ namespace MoviePoster
 
         public void updateLoadingStatus(bool isLoading)
         {
-            comandList.Add("updateLoadingStatus(" + isLoading.ToString() + ")");
+            lock (comandList) comandList.Add("updateLoadingStatus(" + isLoading.ToString() + ")");
         }
 
         public void updateDownloadStatus(bool isLoading)
         {
-            comandList.Add("updateDownloadStatus(" + isLoading.ToString() + ")");
+            lock (comandList) comandList.Add("updateDownloadStatus(" + isLoading.ToString() + ")");
         }
 
         public void updateRegistrationStatus(string RegistrationText)
         {
             registrationtext = RegistrationText;
-            comandList.Add("UpdateRegistrationStatus(" + RegistrationText + ")");
+            lock (comandList) comandList.Add("UpdateRegistrationStatus(" + RegistrationText + ")");
         }
 
         public void updateStatusMessage(string MessageText)
         {
-            comandList.Add("UpdateStatusMessage(" + MessageText + ")");
+            lock (comandList) comandList.Add("UpdateStatusMessage(" + MessageText + ")");
         }
 
         public void updateTimeDelegate(double progress, string startTime, string finishTime, bool show)
         {
             TimeJSON time = new TimeJSON(progress, startTime, finishTime, show);
             string json = JsonConvert.SerializeObject(time);
-            comandList.Add("UpdateTime(" + json + ")"); ;
+            lock (comandList) comandList.Add("UpdateTime(" + json + ")"); ;
         }
 
         /// <summary>
@@ -293,11 +294,11 @@ namespace MoviePoster
 
                 string json = JsonConvert.SerializeObject(p);
                 clearShowTimes();
-                comandList.Add("SetRotation(" + rotation + ")");
-                comandList.Add("UpdatePoster(" + json + ")");
+                lock (comandList) comandList.Add("SetRotation(" + rotation + ")");
+                lock (comandList) comandList.Add("UpdatePoster(" + json + ")");
                 if (this.ShowMotionPostersOnThisDisplay && p.ShowMotionPoster && p.motionPosterPath != null && p.motionPosterPath.Length > 3)
                 {
-                    comandList.Add("ShowMotionPoster(" + json + ")");
+                    lock (comandList) comandList.Add("ShowMotionPoster(" + json + ")");
                 }
                 // dimmed records what was last sent, so SetDim goes out only when the state
                 // changes. Entering Now Playing dims the display, and any other header undims it
@@ -307,11 +308,11 @@ namespace MoviePoster
                     if (!this.dimmed)
                     {
                         this.dimmed = true;
-                        comandList.Add(@"SetDim(" + Properties.Settings.Default.fadePercent + ")");
+                        lock (comandList) comandList.Add(@"SetDim(" + Properties.Settings.Default.fadePercent + ")");
                     }
                 }else if (dimmed)
                 {
-                    comandList.Add(@"SetDim(0)");
+                    lock (comandList) comandList.Add(@"SetDim(0)");
                     dimmed = false;
                 }
 
@@ -321,10 +322,13 @@ namespace MoviePoster
                     // commands lose the oldest 30. This cap is applied only here, so other methods
                     // can grow the queue past 100 until this runs.
                     int maxcount = 100;
-                    int extra = comandList.Count - maxcount;
-                    if (extra > 0)
+                    lock (comandList)
                     {
-                        comandList.RemoveRange(0, extra);
+                        int extra = comandList.Count - maxcount;
+                        if (extra > 0)
+                        {
+                            comandList.RemoveRange(0, extra);
+                        }
                     }
                 }
                 catch
@@ -371,7 +375,7 @@ namespace MoviePoster
 
         public void showUpdateMessage(Registration.UpdateInfo info)
         {
-            comandList.Add("ShowUpdateMessage(" + info.Version + " " + info.releaseNotes + ")"); ;
+            lock (comandList) comandList.Add("ShowUpdateMessage(" + info.Version + " " + info.releaseNotes + ")"); ;
         }
 
         public void showRegistrationWindow()
@@ -386,7 +390,7 @@ namespace MoviePoster
 
         public void showMessageBox(string message)
         {
-            comandList.Add("ShowMessageBox(" + message + ")");
+            lock (comandList) comandList.Add("ShowMessageBox(" + message + ")");
         }
 
         public void addShowtime(ShowTimeObject showtime)
@@ -398,7 +402,7 @@ namespace MoviePoster
 
         public void clearShowTimes()
         {
-            comandList.Add("clearShowTimes()"); ;
+            lock (comandList) comandList.Add("clearShowTimes()"); ;
         }
 
         public void displayShowTimes(List<ShowTimeObject> showtimelist)
@@ -426,7 +430,7 @@ namespace MoviePoster
             }
             ShowTimeListJSON showTimeList = new ShowTimeListJSON(list);
             string json = JsonConvert.SerializeObject(showTimeList);
-            comandList.Add("displayShowTimes(" + json + ")"); ;
+            lock (comandList) comandList.Add("displayShowTimes(" + json + ")"); ;
         }
 
         public bool showTrailersOnThisDisplay(bool show)
@@ -443,7 +447,7 @@ namespace MoviePoster
 
         public void show()
         {
-            comandList.Add("Show()");
+            lock (comandList) comandList.Add("Show()");
             if (autostartcast)
                 startCast(casttargetname);
 
@@ -492,7 +496,7 @@ namespace MoviePoster
         public void setRotation(int rotation)
         {
             this.rotation = rotation;
-            comandList.Add("SetRotation(" + rotation + ")");
+            lock (comandList) comandList.Add("SetRotation(" + rotation + ")");
         }
         public void setAudioDevice(int audiodevice)
         {
@@ -553,7 +557,7 @@ namespace MoviePoster
         }
         public void showWebPage(string url)
         {
-            comandList.Add("ShowWebPage(" + url + ")");
+            lock (comandList) comandList.Add("ShowWebPage(" + url + ")");
         }
 
         /// <summary>
@@ -617,19 +621,23 @@ namespace MoviePoster
         }
         /// <summary>
         /// The caller gets a copy, and the shared list is then emptied, so each command is handed
-        /// out once. A command queued between the copy and the clear is lost.
+        /// out once. The copy and the clear happen under one lock, so no queued command is lost.
         /// </summary>
         public List<string> getCurrentCommandList()
         {
-            List<string> currentCommands = new List<string>(comandList);
-            try
+            List<string> currentCommands;
+            lock (comandList)
             {
-                comandList.Clear();
-            }
-            catch (Exception ex)
-            {
-                PosterController.LogWriter.WriteLine("Failed to clear webview command list: " + ex.Message);
-                comandList.Clear();
+                currentCommands = new List<string>(comandList);
+                try
+                {
+                    comandList.Clear();
+                }
+                catch (Exception ex)
+                {
+                    PosterController.LogWriter.WriteLine("Failed to clear webview command list: " + ex.Message);
+                    comandList.Clear();
+                }
             }
             return currentCommands;
         }
@@ -687,7 +695,7 @@ namespace MoviePoster
         /// </summary>
         public void setDisplayDim(decimal dimPercentage, int? dimDuration)
         {
-            comandList.Add(@"SetDim(" + dimPercentage + @")");
+            lock (comandList) comandList.Add(@"SetDim(" + dimPercentage + @")");
         }
     }
 
