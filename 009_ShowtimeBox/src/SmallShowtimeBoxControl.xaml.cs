@@ -29,6 +29,7 @@ namespace ShowtimeBox
             {
                 if (image != null)
                 {
+                    if (image.CheckAccess()) image.Freeze();
                     this.Dispatcher.Invoke((new System.Action(() =>
                     {
                         // A frozen bitmap is read-only and can be used from any thread.
@@ -50,6 +51,7 @@ namespace ShowtimeBox
             {
                 // No catch here, so a failing Freeze or assignment throws to the caller through
                 // Invoke.
+                if (image.CheckAccess()) image.Freeze();
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
                     image.Freeze();
@@ -62,6 +64,7 @@ namespace ShowtimeBox
         {
             if (image != null)
             {
+                if (image.CheckAccess()) image.Freeze();
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
                     image.Freeze();
