@@ -363,9 +363,9 @@ namespace MoviePoster
                         }
                     }
 
-                    results = results + "<p><form><ul data-role=\"listview\" data-inset=\"true\" class=\"mobilelist2\"><li class=\"movie\"  id=\"" + movie.imdbid + "\"  title=\"" + movie.title +
+                    results = results + "<p><form><ul data-role=\"listview\" data-inset=\"true\" class=\"mobilelist2\"><li class=\"movie\"  id=\"" + movie.imdbid + "\"  title=\"" + WebUtility.HtmlEncode(movie.title) +
                         "\" data-role=\"fieldcontain\"><div class=\"poster\" href=\"#\"><img data-original=\"/temp/" + movie.banner + "\" src=\"black.jpg\" height=\"100\" class=\"lazy\"/>" +
-                        " <h3>" + movie.title + " </h3></div></li><li><label for=\"" + movie.imdbid + "_text\">Showtime Text:</label><input type=\"text\" class=\"txtinput\" name=\"" + movie.imdbid + "_text\" id=\"" + movie.imdbid + "_text\" value=\"\"></li>" +
+                        " <h3>" + WebUtility.HtmlEncode(movie.title) + " </h3></div></li><li><label for=\"" + movie.imdbid + "_text\">Showtime Text:</label><input type=\"text\" class=\"txtinput\" name=\"" + movie.imdbid + "_text\" id=\"" + movie.imdbid + "_text\" value=\"\"></li>" +
                         "<li><button id=\"" + movie.imdbid + "\" type=\"submit\" data-theme=\"a\">Add Showtime</button></li></ul></form></p>";
                 }
             }
@@ -716,7 +716,7 @@ namespace MoviePoster
 
             string result = html.Replace("{imdb}", WebUtility.HtmlEncode(movieTitle));
             result = result.Replace("{userrating}", po.userRating.ToString());
-            result = result.Replace("{title}", po.title);
+            result = result.Replace("{title}", WebUtility.HtmlEncode(po.title));
             result = result.Replace("{ManualNP}", "manualNP =true;");
 
             context.Response.Status = System.Net.HttpStatusCode.OK;
@@ -821,7 +821,7 @@ namespace MoviePoster
 
 
             string result = html.Replace("{imdb}", WebUtility.HtmlEncode(movieTitle));
-            result = result.Replace("{title}", po.title);
+            result = result.Replace("{title}", WebUtility.HtmlEncode(po.title));
             result = result.Replace("{tagline}", po.tagline);
             string audioChannels ="";
             if (po.audioChanels > 0) audioChannels = po.audioChanels.ToString();
