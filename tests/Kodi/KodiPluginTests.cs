@@ -91,6 +91,32 @@ namespace Tests.Kodi
             Assert.Equal("1080", now.resolution);
         }
 
+        // A library movie without art still gets the fields built after the poster.
+        [Fact]
+        public void NowPlayingOfAMovieWithoutArt()
+        {
+            kodi.Movies.Add(JObject.Parse("{\"movieid\":10,\"label\":\"Ran\",\"title\":\"Ran\",\"file\":\"/films/Ran.mkv\",\"imdbnumber\":\"tt0089881\",\"uniqueid\":{\"imdb\":\"tt0089881\"},\"thumbnail\":\"image://r.jpg/\",\"streamdetails\":{\"audio\":[{\"channels\":2,\"codec\":\"aac\"}],\"video\":[{\"aspect\":1.85,\"codec\":\"h264\",\"duration\":9600,\"height\":720}]}}"));
+            kodi.PlayingMovieId = 10;
+            connect();
+            PosterDisplayObject now = plugin.getNowPlaying();
+            Assert.Equal("", now.thumbnail);
+            Assert.Equal("tt0089881", now.imdbid);
+        }
+
+        // The settings page's Test button with a host name: the plug-in answers "not connected".
+        [Fact]
+        public void TestingAHostNameReportsNotConnected()
+        {
+            connect();
+            MediaPlayerSettings settings = plugin.getSettings();
+            settings.settingsList.Single(s => s.settingName == "serveraddress").settingData = "localhost";
+            connectionStatusEventArgs result = null;
+            plugin.testMediaPlayerConnectionStatusChanged += (s, e) => result = (connectionStatusEventArgs)e;
+            plugin.testConnection(settings);
+            waitFor(() => result != null);
+            Assert.False(result.isConnected);
+        }
+
         [Fact]
         public void ProgressComesFromThePlayerTimeLabels()
         {

@@ -140,6 +140,16 @@ namespace Tests.Plex
                 Assert.Equal("tt0133093", now.imdbid);
                 Assert.Equal("Neo", now.cast["Keanu Reeves"]);
                 Assert.Equal(2, now.cast.Count);
+                Assert.Equal(new DateTime(1, 1, 1, 2, 0, 0).ToShortTimeString(), now.runtime);   // 7200000 ms
+            }
+        }
+
+        [Fact]
+        public void PausedVideoIsReportedPaused()
+        {
+            using (PlexServer server = new PlexServer(string.Format(PlexServer.Matrix, PlexServer.Player("Living Room").Replace("'playing'", "'paused'"))))
+            {
+                Assert.Equal(MediaPlayerInterface.playbackStatus.Paused, connect(server, "Living Room", out _).getPlaybackStatus());
             }
         }
 

@@ -56,6 +56,9 @@ namespace Tests.Plugins007
                 waitFor(() => stopped > stopsBefore);
                 Assert.Equal(playbackStatus.Stopped, plugin.getPlaybackStatus());
                 Assert.Equal("", plugin.getNowPlaying().imdbid);
+                int startsAtStop = started;
+                plugin.getPlayerProgress().Wait();
+                Assert.Equal(startsAtStop, started);   // the poll after stop starts nothing
             }
             finally
             {
