@@ -1477,10 +1477,10 @@ namespace MoviePoster
 
                         try
                         {
-                            System.Drawing.Image decussom = System.Drawing.Image.FromFile(System.IO.Path.Combine(path, customImagePath));
+                            System.Drawing.Image customImage = System.Drawing.Image.FromFile(System.IO.Path.Combine(path, customImagePath));
                             {
-                                source = GetBitmapFromImage(decussom);
-                                decussom.Dispose();
+                                source = GetBitmapFromImage(customImage);
+                                customImage.Dispose();
                             }
 
 

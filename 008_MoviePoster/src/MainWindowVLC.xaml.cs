@@ -2853,8 +2853,8 @@ namespace MoviePoster
             {
                 // The clearing itself is queued back onto the dispatcher from a new thread, so it
                 // runs after the current dispatcher work finishes, not inline.
-                Thread thing = new Thread(clearShowTimesProcess);
-                thing.Start();
+                Thread clearShowtimesThread = new Thread(clearShowTimesProcess);
+                clearShowtimesThread.Start();
             }));
 
             // The count is zeroed right away, even though the boxes may still be on screen until

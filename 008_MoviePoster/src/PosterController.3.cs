@@ -487,8 +487,8 @@ namespace MoviePoster {
                 returnvalue = ProductLicenseManager.isUpdateAvailable(FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion);
 
             }
-            catch (Exception bizarress) {
-                Console.WriteLine("ERROR CHECKING FOR UPDATES: " + bizarress.Message);
+            catch (Exception ex) {
+                Console.WriteLine("ERROR CHECKING FOR UPDATES: " + ex.Message);
             }
 
             return returnvalue;

@@ -74,17 +74,17 @@ namespace MoviePoster
                                  case "related":
                                     try
                                     {
-                                       XmlDocument poud = new XmlDocument();
-                                       poud.XmlResolver = null;
+                                       XmlDocument relatedDoc = new XmlDocument();
+                                       relatedDoc.XmlResolver = null;
                                        // ReadOuterXml consumes the whole related element and moves
                                        // the reader past it, so its children are not visited again
                                        // by the outer loop.
                                        string content = xmlReader.ReadOuterXml().Replace("\r\n", "");
-                                       poud.LoadXml(content);
+                                       relatedDoc.LoadXml(content);
                                        // Enumerating the document yields its root element; each
                                        // child of the root is one poster entry, and each
                                        // grandchild is one field.
-                                       foreach (XmlElement xEle2 in poud)
+                                       foreach (XmlElement xEle2 in relatedDoc)
                                        {
                                           foreach (XmlElement xEle in xEle2.ChildNodes)
                                           {
@@ -412,26 +412,26 @@ namespace MoviePoster
 
             foreach (posterListObject p in list)
             {
-               XmlNode emgNode = doc.CreateNode(XmlNodeType.Element, "poster", null);
+               XmlNode posterNode = doc.CreateNode(XmlNodeType.Element, "poster", null);
                XmlNode DetailNode2 = doc.CreateNode(XmlNodeType.Element, "id", null);
                DetailNode2.InnerText = p.posterid;
-               emgNode.AppendChild(DetailNode2);
+               posterNode.AppendChild(DetailNode2);
                DetailNode2 = doc.CreateNode(XmlNodeType.Element, "title", null);
                DetailNode2.InnerText = p.title;
-               emgNode.AppendChild(DetailNode2);
+               posterNode.AppendChild(DetailNode2);
                DetailNode2 = doc.CreateNode(XmlNodeType.Element, "source", null);
                DetailNode2.InnerText = p.source;
-               emgNode.AppendChild(DetailNode2);
+               posterNode.AppendChild(DetailNode2);
                DetailNode2 = doc.CreateNode(XmlNodeType.Element, "webthumbnail", null);
                DetailNode2.InnerText = p.webThumbnail;
-               emgNode.AppendChild(DetailNode2);
+               posterNode.AppendChild(DetailNode2);
 
 
                DetailNode2 = doc.CreateNode(XmlNodeType.Element, "preferreddisplayid", null);
                DetailNode2.InnerText = p.preferreddisplayid;
-               emgNode.AppendChild(DetailNode2);
+               posterNode.AppendChild(DetailNode2);
 
-               rootNode.AppendChild(emgNode);
+               rootNode.AppendChild(posterNode);
 
             }
 

@@ -113,8 +113,8 @@ namespace MoviePoster {
                 CustomLists.getCustomLists();
                 string resultHtml = "";
                 if (context.Request.Uri.OriginalString.Contains("?")) {
-                    System.Text.RegularExpressions.Regex ust = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
-                    System.Text.RegularExpressions.Match match = ust.Match(context.Request.Uri.OriginalString);
+                    System.Text.RegularExpressions.Regex linkregex = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
+                    System.Text.RegularExpressions.Match match = linkregex.Match(context.Request.Uri.OriginalString);
                     if (match.Groups.Count == 3) {
                         var command = match.Groups[1].Value;
                         var path = System.Net.WebUtility.UrlDecode(match.Groups[2].Value);
@@ -132,8 +132,8 @@ namespace MoviePoster {
                 string resultHtml = "";
                 string list = "";
                 if (context.Request.Uri.OriginalString.Contains("?")) {
-                    System.Text.RegularExpressions.Regex ust = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
-                    System.Text.RegularExpressions.Match match = ust.Match(context.Request.Uri.OriginalString);
+                    System.Text.RegularExpressions.Regex linkregex = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
+                    System.Text.RegularExpressions.Match match = linkregex.Match(context.Request.Uri.OriginalString);
                     if (match.Groups.Count == 3) {
                         var command = match.Groups[1].Value;
                         var path = System.Net.WebUtility.UrlDecode(match.Groups[2].Value);
@@ -433,8 +433,8 @@ namespace MoviePoster {
                 var reader = new System.IO.StreamReader(context.Request.Body, true);
                 string str = reader.ReadToEnd();
                 if (context.Request.Uri.OriginalString.Contains("?")) {
-                    System.Text.RegularExpressions.Regex ust = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
-                    System.Text.RegularExpressions.Match res = ust.Match(context.Request.Uri.OriginalString);
+                    System.Text.RegularExpressions.Regex linkregex = new System.Text.RegularExpressions.Regex(@"\?(.+)\((.+)\)");
+                    System.Text.RegularExpressions.Match res = linkregex.Match(context.Request.Uri.OriginalString);
                     if (res.Groups.Count == 3) {
                         var command = res.Groups[1].Value;
                         var id = res.Groups[2].Value.Split(',');

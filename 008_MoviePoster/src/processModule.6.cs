@@ -71,8 +71,8 @@ namespace MoviePoster
             // Cache-Control no-cache together with an Expires value in the past makes clients and
             // proxies fetch the JSON again on every request. Every handler here ends with the same
             // response block.
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -170,8 +170,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -223,8 +223,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -291,8 +291,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -350,8 +350,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -415,8 +415,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -461,8 +461,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -510,8 +510,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -554,8 +554,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -599,8 +599,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -641,8 +641,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -708,8 +708,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;
@@ -772,8 +772,8 @@ namespace MoviePoster
             context.Response.Connection.Type = ConnectionType.Close;
             byte[] data = Encoding.UTF8.GetBytes(json);
             context.Response.ContentType = new ContentTypeHeader("application/json");
-            StringHeader dhcp = new StringHeader("Cache-Control", "no-cache,public");
-            context.Response.Add(dhcp);
+            StringHeader cacheheader = new StringHeader("Cache-Control", "no-cache,public");
+            context.Response.Add(cacheheader);
             context.Response.Add(new StringHeader("Expires", "Wed, 16 Jul 2008 13:00:00 GMT"));
             context.Response.Body.Write(data, 0, data.Length);
             return ProcessingResult.SendResponse;

@@ -32,26 +32,26 @@ namespace MoviePoster
                     Console.WriteLine("recieved json: " + updatedataString);
                     //parse the data into a pdo and save it to the movie cache
                     JObject updateData = JObject.Parse(updatedataString);
-                    string irn_bru = (string)updateData.SelectToken("imdbid");
-                    if (irn_bru != null && irn_bru.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-                        throw new ArgumentException("Invalid imdbid: " + irn_bru);
+                    string imdbid = (string)updateData.SelectToken("imdbid");
+                    if (imdbid != null && imdbid.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+                        throw new ArgumentException("Invalid imdbid: " + imdbid);
                     string movieTitle = (string)updateData.SelectToken("title");
                     PosterDisplayObject existingPDO;
                     //determine if the movie exists in cache
                     string movieCacheFolder ="";
-                    var movieFolders = Directory.GetDirectories(locations.movieCacheLocation, irn_bru + "-*").ToList();
+                    var movieFolders = Directory.GetDirectories(locations.movieCacheLocation, imdbid + "-*").ToList();
                     if (movieFolders.Count > 0)
                         movieCacheFolder = movieFolders[0];
                     else if (movieFolders.Count == 0)
                     {
                         //create a movie folder for this new movie
-                        movieCacheFolder = Path.Combine(locations.movieCacheLocation, irn_bru + "-" + nfo_tools.MakeValidFileName(movieTitle));
+                        movieCacheFolder = Path.Combine(locations.movieCacheLocation, imdbid + "-" + nfo_tools.MakeValidFileName(movieTitle));
                         Directory.CreateDirectory(movieCacheFolder);
                     }
                         
-                    if (File.Exists(Path.Combine(movieCacheFolder, irn_bru + ".nfo")))
+                    if (File.Exists(Path.Combine(movieCacheFolder, imdbid + ".nfo")))
                     {
-                        existingPDO = nfo_tools.getPosterDisplayObjectFromCache(irn_bru, true, controller.statusMessages);
+                        existingPDO = nfo_tools.getPosterDisplayObjectFromCache(imdbid, true, controller.statusMessages);
                     }
                     else
                     {
@@ -371,17 +371,17 @@ namespace MoviePoster
 
         private ProcessingResult handlePosterDetailsJSON(RequestContext context,bool forDisplay)
         {
-            string irn_bru = "";
+            string imdbid = "";
             if (context.Request.Uri.OriginalString.Contains("?"))
             {
                 Regex regexObj1 = new Regex(@"\?(.+)\((.+)\)");
                 Match matchResults1 = regexObj1.Match(context.Request.Uri.OriginalString);
                 if (matchResults1.Groups.Count == 3)
                 {
-                    irn_bru = matchResults1.Groups[2].Value;
+                    imdbid = matchResults1.Groups[2].Value;
                 }
             }
-            PosterDisplayObject pdo = nfo_tools.getPosterDisplayObjectFromCache(irn_bru, true, null);
+            PosterDisplayObject pdo = nfo_tools.getPosterDisplayObjectFromCache(imdbid, true, null);
             string movieCacheFolder = "";
             var movieFolders = Directory.GetDirectories(locations.movieCacheLocation, pdo.imdbid + "-*");
             if (movieFolders.Length > 0)
