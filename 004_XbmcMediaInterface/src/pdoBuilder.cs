@@ -297,11 +297,11 @@ namespace XbmcMediaInterface
                 client.logtoconsole = true;
                 client.logtofile = true;
                 //get the main show for fanart
-                var findActor = client.VideoLibrary.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video.Fields.TVShow.AllFields());
+                var tvShowRequest = client.VideoLibrary.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video.Fields.TVShow.AllFields());
                 // Result blocks until the show details arrive. If the request faults, the
                 // exception lands in the outer catch and the pdo comes back with no artwork, title
                 // or codecs.
-                XBMCRPC.Methods.VideoLibrary.GetTVShowDetailsResponse tvInfo = findActor.Result;
+                XBMCRPC.Methods.VideoLibrary.GetTVShowDetailsResponse tvInfo = tvShowRequest.Result;
                 XBMCRPC.Video.Details.TVShow tvShow = tvInfo.tvshowdetails;
 
                 // Show artwork wins over episode artwork so every episode of a show gets the same
@@ -411,10 +411,10 @@ namespace XbmcMediaInterface
                 client.logtoconsole = true;
                 client.logtofile = true;
                 //get the main show for fanart
-                var findActor = client.VideoLibrary12.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video12.Fields.TVShow12.AllFields());
+                var tvShowRequest = client.VideoLibrary12.GetTVShowDetails(episode.tvshowid, XBMCRPC.Video12.Fields.TVShow12.AllFields());
                 // Blocking wait as in the older overload. A failed lookup skips everything below,
                 // so even the title is left unset.
-                XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse tvInfo = findActor.Result;
+                XBMCRPC.Methods12.VideoLibrary12.GetTVShowDetailsResponse tvInfo = tvShowRequest.Result;
                 XBMCRPC.Video12.Details.TVShow12 tvShow = tvInfo.tvshowdetails;
 
                 // Show art is preferred so episodes share the show's poster. Falls back to the

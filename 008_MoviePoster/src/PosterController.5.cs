@@ -584,17 +584,16 @@ namespace MoviePoster
 
 
 
-                        int fanartwidthCache = fanart.Height;
-                        int fanarthightCache = (int)(fanart.Height * ratio);
+                        int fanartHeightCache = fanart.Height;
+                        int fanartWidthCache = (int)(fanart.Height * ratio);
 
                         if (Settings.Default.renderat4k)
                         {
-                            fanartwidthCache = PosterController.fanartHeight;
-                            fanarthightCache = (int)(fanartwidthCache * ratio);
+                            fanartHeightCache = PosterController.fanartHeight;
+                            fanartWidthCache = (int)(fanartHeightCache * ratio);
                         }
-                        // The names are swapped here. fanarthightCache holds the width and
-                        // fanartwidthCache holds the height, in the order FixedSize takes them.
-                        fanart = ImageGetter.FixedSize(fanart, fanarthightCache, fanartwidthCache, null, "center");
+                        // Width first, then height, in the order FixedSize takes them.
+                        fanart = ImageGetter.FixedSize(fanart, fanartWidthCache, fanartHeightCache, null, "center");
 
 
 

@@ -37,7 +37,7 @@ namespace MoviePoster
                 try
                 {
                     //check that there's something playing on our plugins
-                    bool idle = false;
+                    bool playing = false;
                     // Only plugins that are active and report more than one host property are
                     // checked; one player that is not stopped is enough to take the plugin path.
                     foreach (MediaPlayerInterface.MediaPlayerInterface.IMediaPlayerInterface mp in activePlugins)
@@ -51,7 +51,7 @@ namespace MoviePoster
                                     playbackStatus status = mp.getPlaybackStatus();
                                     if (status != playbackStatus.Stopped)
                                     {
-                                        idle = true;
+                                        playing = true;
                                     }
                                 }
                             }
@@ -59,7 +59,7 @@ namespace MoviePoster
                     }
 
 
-                    if (idle)
+                    if (playing)
                     {
                         try
                         {
@@ -167,7 +167,7 @@ namespace MoviePoster
                             else
                             {
                                 //see if there's a relatedmovies.xml in a different folder
-                                string lastmodifiedCacheFolderByImdbid = "";
+                                string cacheFolderByImdbid = "";
                                 // Cache folders are named "<imdbid>-<title>", so this wildcard
                                 // finds a folder for the id even when the title part differs; the
                                 // first match from GetDirectories is used.
@@ -175,13 +175,13 @@ namespace MoviePoster
 
                                 if (subdirs.Count > 0)
                                 {
-                                    lastmodifiedCacheFolderByImdbid = subdirs[0];
+                                    cacheFolderByImdbid = subdirs[0];
                                 }
                                 // With no match the path stays empty and Directory.Exists returns
                                 // false, so nothing is written.
-                                if (Directory.Exists(lastmodifiedCacheFolderByImdbid))
+                                if (Directory.Exists(cacheFolderByImdbid))
                                 {
-                                    customListXML clxml = new customListXML(Path.Combine(lastmodifiedCacheFolderByImdbid, "relatedmovies.xml"), false);
+                                    customListXML clxml = new customListXML(Path.Combine(cacheFolderByImdbid, "relatedmovies.xml"), false);
                                     // Similar ids are written into relatedmovies.xml in that
                                     // folder so the next call finds them locally.
                                     tmdblist.AddRange(nfo_tools.getSimilarMovieIds(display.imdbid, Properties.Settings.Default.language, 20, true));

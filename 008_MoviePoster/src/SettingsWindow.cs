@@ -1966,10 +1966,9 @@ namespace MoviePoster
 
         private void Button_Settings_Folder_Click(object sender, RoutedEventArgs e)
         {
-               // Although the variable is named for roaming, it points at the MoviePoster folder
-               // under LocalApplicationData.
-               string roamingFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"MoviePoster");
-            Process.Start("explorer.exe", roamingFolder);
+               // The MoviePoster folder under LocalApplicationData.
+               string settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"MoviePoster");
+            Process.Start("explorer.exe", settingsFolder);
         }
 
         private void Button_Logs_Folder_Click(object sender, RoutedEventArgs e)

@@ -305,26 +305,24 @@ namespace MoviePoster
                             string withoutExtens = System.IO.Path.GetFileNameWithoutExtension(theString);
                             if (withoutExtens.ToUpper().EndsWith("_A") )
                             {
-                                // Here answerPath ends up holding the _q name and qPath the _c
-                                // name.
-                                string answerPath = theString.Replace("_A", "_Q");
-                                answerPath = answerPath.Replace("_a", "_q");
-                                string qPath = theString.Replace("_A", "_C");
-                                qPath = qPath.Replace("_a", "_c");
+                                string questionPath = theString.Replace("_A", "_Q");
+                                questionPath = questionPath.Replace("_a", "_q");
+                                string clue0Path = theString.Replace("_A", "_C");
+                                clue0Path = clue0Path.Replace("_a", "_c");
                                 string answer2PAth = theString.Replace("_A", "_B");
                                 answer2PAth = answer2PAth.Replace("_a", "_b");
 
-                                if (File.Exists(answerPath))
+                                if (File.Exists(questionPath))
                                 {
-                                    question = answerPath;
+                                    question = questionPath;
                                     answer = theString;
                                     clues= new List<string>();
-                                    if (File.Exists(qPath))
+                                    if (File.Exists(clue0Path))
                                     {
-                                        clues.Add(qPath);
+                                        clues.Add(clue0Path);
                                         try
                                         {
-                                            if (strings.Remove(qPath))
+                                            if (strings.Remove(clue0Path))
                                                 if (i >= 0)
                                                     i--;
                                         }

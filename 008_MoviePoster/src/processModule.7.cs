@@ -197,12 +197,12 @@ namespace MoviePoster
                         {
                             try
                             {
-                                string relatedmovievalue = (string)((JObject)el)["title"];
+                                string relatedmovietitle = (string)((JObject)el)["title"];
                                 string relatedmovieid = (string)((JObject)el)["id"];
-                                string relatedmovieprovider = (string)((JObject)el)["webthumbnail"];
+                                string relatedmoviethumbnail = (string)((JObject)el)["webthumbnail"];
                                 string relatedmoviedisplaymovieid = (string)((JObject)el)["preferreddisplayid"];
                                 string relatedmoviesource = (string)((JObject)el)["source"];
-                                posterListObject plo = new posterListObject(relatedmovieid, relatedmovievalue, relatedmoviesource, relatedmovieprovider, relatedmoviedisplaymovieid, null);
+                                posterListObject plo = new posterListObject(relatedmovieid, relatedmovietitle, relatedmoviesource, relatedmoviethumbnail, relatedmoviedisplaymovieid, null);
                                 relatedList.Add(plo);
                             }
                             catch

@@ -55,16 +55,16 @@ namespace MoviePoster {
                                                         + " <td colspan=1 rowspan=1><input onchange=\"textPluginSetting(this)\" type=\"password\" class=\"txtinput\" name=\"" + readable + "\" id=\"" + readable + "\" value=\"" + value + "\"></td></tr></table></td></tr>";
                                         break;
                                     case "bool":
-                                        int istrue = 1;
+                                        int isfalse = 1;
                                         if (value.ToLower() == "true") {
-                                            istrue = 0;
+                                            isfalse = 0;
                                         }
                                         else {
-                                            istrue = 1;
+                                            isfalse = 1;
                                         }
                                         string checkoption = "";
                                         string checkoption2 = "";
-                                        if (istrue == 0) {
+                                        if (isfalse == 0) {
                                             checkoption = "selected='selected'";
                                         }
                                         else {

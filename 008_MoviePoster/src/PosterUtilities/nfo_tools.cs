@@ -399,9 +399,9 @@ namespace PosterUtilities
                     }
                     catch
                     {
-                        XmlNode plot = doc.CreateNode(XmlNodeType.Element, "webpage", null);
-                        plot.InnerText = movie.TmdbHomepage == null ? "" : movie.TmdbHomepage;
-                        MovieNode.AppendChild(plot);
+                        XmlNode webpageNode = doc.CreateNode(XmlNodeType.Element, "webpage", null);
+                        webpageNode.InnerText = movie.TmdbHomepage == null ? "" : movie.TmdbHomepage;
+                        MovieNode.AppendChild(webpageNode);
                     }
 
                     //outline
@@ -4210,7 +4210,7 @@ namespace PosterUtilities
 
                     foreach (MoviePoster.displayConfig d in displays)
                     {
-                        bool foo = false;
+                        bool found = false;
                         foreach (XmlNode displayNode in configNode.ChildNodes)
                         {
                             // A matching id is updated through updateDisplayConfig, which loads
@@ -4219,11 +4219,11 @@ namespace PosterUtilities
                             if (Convert.ToInt32(displayNode.SelectSingleNode("displayid").InnerText) == d.displayid)
                             {
                                 updateDisplayConfig(d);
-                                foo = true;
+                                found = true;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             // Reloaded first: the updates above were saved to the file, and this
                             // stale copy would overwrite them.
@@ -4235,15 +4235,15 @@ namespace PosterUtilities
                             displayIdNode.InnerText = d.displayid.ToString();
                             displaynode.AppendChild(displayIdNode);
 
-                            XmlNode layoutNode = doc.CreateNode(XmlNodeType.Element, "friendlyname", null);
+                            XmlNode friendlynameNode = doc.CreateNode(XmlNodeType.Element, "friendlyname", null);
                             // A new display needs a non-null friendlyname, or ToString throws and
                             // the outer catch stops the save.
-                            layoutNode.InnerText = d.friendlyname.ToString();
-                            displaynode.AppendChild(layoutNode);
+                            friendlynameNode.InnerText = d.friendlyname.ToString();
+                            displaynode.AppendChild(friendlynameNode);
 
-                            XmlNode layoutNode1 = doc.CreateNode(XmlNodeType.Element, "layout", null);
-                            layoutNode1.InnerText = ((int)d.layout).ToString();
-                            displaynode.AppendChild(layoutNode1);
+                            XmlNode layoutNode = doc.CreateNode(XmlNodeType.Element, "layout", null);
+                            layoutNode.InnerText = ((int)d.layout).ToString();
+                            displaynode.AppendChild(layoutNode);
 
                             XmlNode xposNode = doc.CreateNode(XmlNodeType.Element, "xpos", null);
                             xposNode.InnerText = Convert.ToInt32(d.xpos).ToString();
@@ -4371,9 +4371,9 @@ namespace PosterUtilities
                             displaynode.AppendChild(showtrailericonNode);
 
                             //showstartendtimes
-                            XmlNode showtimesNode = doc.CreateNode(XmlNodeType.Element, "showstartendtimes", null);
-                            showtimesNode.InnerText = d.visualoptions.showstartendtimes.ToString();
-                            displaynode.AppendChild(showtimesNode);
+                            XmlNode showstartendtimesNode = doc.CreateNode(XmlNodeType.Element, "showstartendtimes", null);
+                            showstartendtimesNode.InnerText = d.visualoptions.showstartendtimes.ToString();
+                            displaynode.AppendChild(showstartendtimesNode);
 
                             // casting options
                             XmlNode autostartcastNode = doc.CreateNode(XmlNodeType.Element, "autostartcast", null);
@@ -4411,7 +4411,7 @@ namespace PosterUtilities
                         List<XmlNode> remove = new List<XmlNode>();
                         foreach (XmlNode displaygroupNode in configNode.ChildNodes)
                         {
-                            bool removenode = false;
+                            bool keepnode = false;
                             foreach (MoviePoster.displayGroupConfig d in displayGroups)
                             {
                                 if (Convert.ToInt32(displaygroupNode.SelectSingleNode("displaygroupid").InnerText) == d.displaygroupid)
@@ -4419,11 +4419,11 @@ namespace PosterUtilities
                                     // The flag is true when the node's id is still in the list, so
                                     // such a node is kept. Only nodes with no matching entry are
                                     // removed.
-                                    removenode = true;
+                                    keepnode = true;
                                 }
                             }
 
-                            if (!removenode)
+                            if (!keepnode)
                             {
                                 remove.Add(displaygroupNode);
                             }
@@ -4441,7 +4441,7 @@ namespace PosterUtilities
 
                     foreach (MoviePoster.displayGroupConfig d in displayGroups)
                     {
-                        bool foo = false;
+                        bool found = false;
                         foreach (XmlNode displaygroupNode in configNode.ChildNodes)
                         {
                             if (Convert.ToInt32(displaygroupNode.SelectSingleNode("displaygroupid").InnerText) == d.displaygroupid)
@@ -4449,11 +4449,11 @@ namespace PosterUtilities
                                 // Existing groups are renamed through updateDisplayGroupConfig,
                                 // which reloads the file saved just above.
                                 updateDisplayGroupConfig(d);
-                                foo = true;
+                                found = true;
                             }
                         }
 
-                        if (!foo)
+                        if (!found)
                         {
                             // Reloaded first: the updates above were saved to the file, and this
                             // stale copy would overwrite them.
@@ -4465,9 +4465,9 @@ namespace PosterUtilities
                             displaygroupIdNode.InnerText = d.displaygroupid.ToString();
                             displaygroupnode.AppendChild(displaygroupIdNode);
 
-                            XmlNode layoutNode = doc.CreateNode(XmlNodeType.Element, "friendlyname", null);
-                            layoutNode.InnerText = d.friendlyname;
-                            displaygroupnode.AppendChild(layoutNode);
+                            XmlNode friendlynameNode = doc.CreateNode(XmlNodeType.Element, "friendlyname", null);
+                            friendlynameNode.InnerText = d.friendlyname;
+                            displaygroupnode.AppendChild(friendlynameNode);
 
                             configNode.AppendChild(displaygroupnode);
                             doc.Save(filename);
@@ -5045,7 +5045,7 @@ namespace PosterUtilities
 
         public static int getShowtimeCount()
         {
-            int foo = 0;
+            int count = 0;
             string filename = Path.Combine(MoviePoster.locations.systemLocation, "Showtimes.xml");
             if (!FilePathHasInvalidChars(filename) && File.Exists(filename))
             {
@@ -5057,11 +5057,11 @@ namespace PosterUtilities
                 {
                     if (commandNode.Name == "movie")
                     {
-                        foo = foo + 1;
+                        count = count + 1;
                     }
                 }
             }
-            return foo;
+            return count;
         }
 
         public static List<ShowtimeBox.showtimeinstance> getShowtimeInstances()
