@@ -269,7 +269,7 @@ namespace XbmcMediaInterface
 
         public System.Net.Sockets.TcpClient ClientConnect(IPAddress ip, int port)
         {
-            bool variableUpdated = false;
+            bool connected = false;
             TcpClient netClient = new TcpClient();
 
             if (isHostOnline(ip))
@@ -284,7 +284,7 @@ namespace XbmcMediaInterface
                         netClient = new TcpClient();
                         IPEndPoint ipep = new System.Net.IPEndPoint(ip, port);
                         netClient.Connect(ipep);
-                        variableUpdated = true;
+                        connected = true;
                         connectionStatusEventArgs e = new connectionStatusEventArgs();
                         e.ipAddress = ip.ToString();
                         // tcpConnected is not yet updated here, so isConnected carries the
@@ -301,13 +301,13 @@ namespace XbmcMediaInterface
                     {
                         /*Unable to Connect*/
                         Console.WriteLine("TCP Listener Unable to Connect " + e.Message);
-                        variableUpdated = false;
+                        connected = false;
 
                         // Only a change from connected to not connected raises the event, so
                         // repeated failed attempts while already disconnected stay silent.
-                        if (tcpConnected != variableUpdated)
+                        if (tcpConnected != connected)
                         {
-                            tcpConnected = variableUpdated;
+                            tcpConnected = connected;
                             connectionStatusEventArgs e2 = new connectionStatusEventArgs();
                             e2.ipAddress = ip.ToString();
                             e2.isConnected = tcpConnected;
@@ -329,11 +329,11 @@ namespace XbmcMediaInterface
                 catch { }
             }
 
-            // When the host does not answer a ping, variableUpdated stays false, so a previously
+            // When the host does not answer a ping, connected stays false, so a previously
             // connected state is reported as lost here.
-            if (tcpConnected != variableUpdated)
+            if (tcpConnected != connected)
             {
-                tcpConnected = variableUpdated;
+                tcpConnected = connected;
                 connectionStatusEventArgs e = new connectionStatusEventArgs();
                 e.ipAddress = ip.ToString();
                 e.isConnected = tcpConnected;

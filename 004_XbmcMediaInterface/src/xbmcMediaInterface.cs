@@ -391,7 +391,7 @@ namespace XbmcMediaInterface
 
             try
             {
-                int activeplayersleepcount = 0;
+                int activeplayercount = 0;
                 // Always true, so the block below always runs.
                 bool preferv12json = true;
                 if (preferv12json)
@@ -400,19 +400,19 @@ namespace XbmcMediaInterface
                     // this client, not only to this one.
                     xbmcRPCclient.retryCount = 5;
                     XBMCRPC.Methods.Player.GetActivePlayersResponse[] avp = xbmcRPCclient.Player.GetActivePlayers().Result;
-                    activeplayersleepcount = 0;
+                    activeplayercount = 0;
                     try
                     {
                         // Guarded because avp may be null when Kodi answers with no players. The
                         // count then stays 0 and nothing is updated.
-                        activeplayersleepcount = avp.Length;
-                        System.Console.WriteLine("found active xbmc players: " + activeplayersleepcount);
+                        activeplayercount = avp.Length;
+                        System.Console.WriteLine("found active xbmc players: " + activeplayercount);
                     }
                     catch (Exception)
                     {
-                        System.Console.WriteLine("found active xbmc players: " + activeplayersleepcount);
+                        System.Console.WriteLine("found active xbmc players: " + activeplayercount);
                     }
-                    if (activeplayersleepcount > 0)
+                    if (activeplayercount > 0)
                     {
                         XBMCRPC.Application.Property.Name[] AppProperties = new XBMCRPC.Application.Property.Name[2];
                         AppProperties[0] = XBMCRPC.Application.Property.Name.name;
@@ -424,7 +424,7 @@ namespace XbmcMediaInterface
                         System.Console.WriteLine("Kodi Version is: " + xbmcversion.ToString());
 
                         //iterate through each player
-                        for (int i = 0; i < activeplayersleepcount; i++)
+                        for (int i = 0; i < activeplayercount; i++)
                         {
                             int playingitemid = 0;
                             XBMCRPC.List.Item.typeEnum playingtype = XBMCRPC.List.Item.typeEnum.Unknown;
@@ -1163,18 +1163,18 @@ namespace XbmcMediaInterface
                 // query is made.
                 if (getConnectedHostProperties().Result.Length > 1)
                 {                    
-                    int activeplayersleepcount = 0;
+                    int activeplayercount = 0;
                     xbmcRPCclient.retryCount = 5;
                     XBMCRPC.Methods.Player.GetActivePlayersResponse[] avp = xbmcRPCclient.Player.GetActivePlayers().Result;
-                    activeplayersleepcount = 0;
+                    activeplayercount = 0;
                     try
                     {
-                        activeplayersleepcount = avp.Length;
+                        activeplayercount = avp.Length;
                     }
                     catch (Exception)
                     {
                     }
-                    if (activeplayersleepcount > 0)
+                    if (activeplayercount > 0)
                     {
                         rt = playbackStatus.PLAYING;
                     }
@@ -1442,17 +1442,17 @@ namespace XbmcMediaInterface
             try
             {
                     XBMCRPC.Methods.Player.GetActivePlayersResponse[] avp = xbmcRPCclient.Player.GetActivePlayers().Result;
-                    int activeplayersleepcount = 0;
+                    int activeplayercount = 0;
                     try
                     {
-                        activeplayersleepcount = avp.Length;
-                        System.Console.WriteLine("found active xbmc players: " + activeplayersleepcount);
+                        activeplayercount = avp.Length;
+                        System.Console.WriteLine("found active xbmc players: " + activeplayercount);
                     }
                     catch (Exception)
                     {
-                        System.Console.WriteLine("found active xbmc players: " + activeplayersleepcount);
+                        System.Console.WriteLine("found active xbmc players: " + activeplayercount);
                     }
-                    if (activeplayersleepcount > 0)
+                    if (activeplayercount > 0)
                     {
                         XBMCRPC.Application.Property.Name[] AppProperties = new XBMCRPC.Application.Property.Name[2];
                         AppProperties[0] = XBMCRPC.Application.Property.Name.name;
@@ -1462,7 +1462,7 @@ namespace XbmcMediaInterface
                         System.Console.WriteLine("XBMC Version is: " + xbmcversion.ToString());
 
                         //iterate through each player
-                        for (int i = 0; i < activeplayersleepcount; i++)
+                        for (int i = 0; i < activeplayercount; i++)
                         {
                             int playingitemid = 0;
                             XBMCRPC.List.Item.typeEnum playingitemtype = XBMCRPC.List.Item.typeEnum.Unknown;

@@ -1597,9 +1597,9 @@ namespace MoviePoster
                         }
                     }
                 }
-                catch (Exception DD)
+                catch (Exception ex)
                 {
-                    Console.WriteLine("errorSetting header image: " + DD.Message);
+                    Console.WriteLine("errorSetting header image: " + ex.Message);
                 }
 
                 this.mpaaImage.Source = ImageGetter.getMpaaImage(display.mpaaRating, Path.Combine(locations.defaultThemesPath, themeName, "Logos", "MPAA"), themeName);
