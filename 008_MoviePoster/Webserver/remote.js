@@ -1,5 +1,5 @@
 // Shared by the web remote pages. A command is a request "ping.html?command(args)": processModule runs its
-// command block for any URL that has not returned before it (processModule.2.cs:430) and ping.html answers at once.
+// command block for any URL that has not returned before it (processModule.Routing.cs:430) and ping.html answers at once.
 function send(cmd, after) {
     var x = new XMLHttpRequest();
     x.open('GET', 'ping.html?' + cmd);

@@ -1,6 +1,6 @@
 // Shared by webview.html and webviewl.html, the web display pages (WebView, webview.cs). The handler's
 // {additionaljs} calls the set* functions and hidelements; the page then polls events.json?cb(displayid) and
-// runs the queued commands, "Name(argument)" separated by '|' (processModule.5.cs:415).
+// runs the queued commands, "Name(argument)" separated by '|' (processModule.SettingsAndStatus.cs:415).
 function $(id) { return document.getElementById(id); }
 // WPF colours are #AARRGGBB, CSS reads #RRGGBBAA.
 function color(c) { return c && c.length == 9 ? '#' + c.substr(3) + c.substr(1, 2) : c; }

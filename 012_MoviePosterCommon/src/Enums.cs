@@ -5,7 +5,7 @@ namespace MoviePosterCommon
     public enum PosterDisplayHeader
     {
         // The default: no header chosen by the user, so the poster's own header is shown
-        // (CustomData.cs, MainWindow.xaml.cs, processModule.4.cs). An empty nfo header reads as
+        // (CustomData.cs, MainWindow.xaml.cs, processModule.NowPlayingPages.cs). An empty nfo header reads as
         // UNDEFINED and an unknown web header as AUTODETECT; both mean the same.
         None,
         NONE = None,

@@ -8,7 +8,7 @@ namespace MediaPlayerInterface
 {
     // PLAYING/Playing/playing and STOPPED/Stopped/stopped are what different plug-ins return and
     // what the host compares with, so each group shares one value. NotPlaying is the host's
-    // name for "2 = not playing" (PosterController.6.cs).
+    // name for "2 = not playing" (PosterController.PosterSources.cs).
     public enum playbackStatus
     {
         Playing = 0,

@@ -18,7 +18,7 @@ namespace Tests.Info
     // Derives EnvTest for its Settings and the "MoviePoster" collection: the settings are static.
     public class InfoCardAndEventTests : Tests.MoviePoster.EnvTest
     {
-        // The info display's card (PosterController.8.cs): the template's placeholders take the
+        // The info display's card (PosterController.CachedDisplay.cs): the template's placeholders take the
         // fields the card is given, its logo image standing for the title, and are drawn.
         [Fact]
         public void InfoCardDrawsTheLogoAndTheTextItIsGiven()

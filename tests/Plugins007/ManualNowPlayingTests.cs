@@ -19,7 +19,7 @@ namespace Tests.Plugins007
             Assert.True(condition());
         }
 
-        // The host's startNowPlaying/stopNowPlaying and its polls (PosterController.3/.5/.6.cs).
+        // The host's startNowPlaying/stopNowPlaying and its polls (PosterController.CommandsAndStartup, .DisplayUpdates and .PosterSources.cs).
         [Fact]
         public void StartAndStopTwoTitlesAsTheHostDoes()
         {
