@@ -10,7 +10,7 @@ using System.Windows.Markup;
 
 namespace Awesomium.Core
 {
-    // Only imported by 008_MoviePoster/src; holds one internal type so that the namespace exists.
+    // Only imported by MoviePoster/src; holds one internal type so that the namespace exists.
     internal static class Marker { }
 }
 

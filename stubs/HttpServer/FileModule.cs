@@ -1,5 +1,5 @@
 // Stand-in for the HttpServer web server library's FileModule, FileResources, IModule and MultiPartDecoder,
-// written from 008_MoviePoster/src/HttpParser.cs: static files served from folders mapped to URL prefixes.
+// written from MoviePoster/src/HttpParser.cs: static files served from folders mapped to URL prefixes.
 using System;
 using System.Collections.Generic;
 using System.IO;

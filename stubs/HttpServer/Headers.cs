@@ -1,5 +1,5 @@
 // Stand-in for the HttpServer web server library's header types (namespace HttpServer.Headers), written
-// from their use in 008_MoviePoster/src/processModule*.cs.
+// from their use in MoviePoster/src/processModule*.cs.
 using System.Collections.Generic;
 using System.Text;
 

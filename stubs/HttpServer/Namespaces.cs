@@ -1,4 +1,4 @@
-// Stand-in for namespaces of the HttpServer web server library that 008_MoviePoster/src only imports
+// Stand-in for namespaces of the HttpServer web server library that MoviePoster/src only imports
 // (using directives, no type used); each holds one internal type so that the namespace exists.
 namespace HttpServer.Authentication { internal static class Marker { } }
 namespace HttpServer.Bodies { internal static class Marker { } }

@@ -1,5 +1,5 @@
 // Stand-in for the HttpServer web server library's request context (namespace HttpServer), written from
-// the members 008_MoviePoster/src/processModule*.cs use: Request, Response and HttpContext.
+// the members MoviePoster/src/processModule*.cs use: Request, Response and HttpContext.
 using System;
 using System.IO;
 using System.Net;

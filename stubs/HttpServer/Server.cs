@@ -1,5 +1,5 @@
 // Stand-in for the HttpServer web server library's Server and HttpListener (namespace HttpServer), written
-// from 008_MoviePoster/src/HttpParser.cs: modules are added, then Start listens; HTTP/1.1 over a TcpListener.
+// from MoviePoster/src/HttpParser.cs: modules are added, then Start listens; HTTP/1.1 over a TcpListener.
 using System;
 using System.Collections.Generic;
 using System.IO;

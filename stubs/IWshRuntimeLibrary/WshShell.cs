@@ -1,5 +1,5 @@
 // Stand-in for the Windows Script Host object model COM interop (IWshRuntimeLibrary), written from its
-// use in 008_MoviePoster/src/SettingsWindow.cs (the "run at start" shortcut in the Startup folder): the
+// use in MoviePoster/src/SettingsWindow.cs (the "run at start" shortcut in the Startup folder): the
 // shortcut is made through the "WScript.Shell" COM object by late binding, so it works where Windows
 // Script Host exists and throws elsewhere.
 using System;

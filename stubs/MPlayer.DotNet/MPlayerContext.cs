@@ -1,5 +1,5 @@
 // Stand-in for the MPlayer.DotNet library (MPlayerContext, MPlayerVideoModeName), written from its use in
-// 008_MoviePoster/src/MainWindow.xaml.cs and secondaryWindow.xaml.cs: it runs the external mplayer
+// MoviePoster/src/MainWindow.xaml.cs and secondaryWindow.xaml.cs: it runs the external mplayer
 // program in slave mode inside the given window, and youtube-dl / yt-dlp to turn a video page into a
 // stream address.
 using System;

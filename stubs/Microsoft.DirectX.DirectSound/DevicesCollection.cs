@@ -1,5 +1,5 @@
 // Stand-in for Managed DirectX's DirectSound device list (DevicesCollection, DeviceInformation), written
-// from its use in 008_MoviePoster/src/DisplayConfigTab.xaml.cs: the audio output devices as Windows'
+// from its use in MoviePoster/src/DisplayConfigTab.xaml.cs: the audio output devices as Windows'
 // DirectSoundEnumerate (dsound.dll) reports them, in that order (the order mplayer's
 // "-ao dsound:device=N" counts). Where dsound.dll is missing the constructor throws.
 using System;

@@ -1,6 +1,6 @@
 // Stand-in for the Windows API Code Pack's open dialog and shell objects (namespaces
 // Microsoft.WindowsAPICodePack.Dialogs / .Shell / .Shell.PropertySystem), written from their use in
-// 008_MoviePoster/src (MainWindow.xaml.cs and secondaryWindow.xaml.cs pick a download location): the
+// MoviePoster/src (MainWindow.xaml.cs and secondaryWindow.xaml.cs pick a download location): the
 // dialog is the WPF open-file dialog; a picked folder comes back as a ShellContainer, a file as a
 // plain ShellObject.
 using System;
@@ -86,6 +86,6 @@ namespace Microsoft.WindowsAPICodePack.Shell
 
 namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
 {
-    // Only imported by 008_MoviePoster/src; holds one internal type so that the namespace exists.
+    // Only imported by MoviePoster/src; holds one internal type so that the namespace exists.
     internal static class Marker { }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the TransitionEffects shader library, written from its use in 008_MoviePoster/src
+// Stand-in for the TransitionEffects shader library, written from its use in MoviePoster/src
 // (MainWindow.xaml.cs, secondaryWindow.xaml.cs, PosterController.cs, Transitions.cs): effects with
 // the members the windows set and animate. Each effect runs a pass-through pixel shader that draws
 // the element unchanged, so the new image simply replaces the old one while Progress runs from 0 to 1.

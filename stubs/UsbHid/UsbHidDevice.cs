@@ -1,5 +1,5 @@
 // Stand-in for the UsbHid library (the USB IR receiver / display controller), written from its use in
-// 008_MoviePoster/src (PosterController.cs, DisplayControl.cs, IrCommandConfig.xaml.cs,
+// MoviePoster/src (PosterController.cs, DisplayControl.cs, IrCommandConfig.xaml.cs,
 // CommandMessage.cs): a plain device that is never connected, so nothing is sent or received.
 using System;
 

@@ -1,5 +1,5 @@
 // Stand-in for the WpfAnimatedGif library's ImageBehavior, written from its use in
-// 008_MoviePoster/src/MainWindow.xaml.cs (animated header banners): a plain version that shows the
+// MoviePoster/src/MainWindow.xaml.cs (animated header banners): a plain version that shows the
 // image as a still picture (its first frame) instead of animating it.
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -1,5 +1,5 @@
 // Stand-in for the XBMCRPC client library (Kodi/XBMC JSON-RPC), written from the calls in
-// 004_XbmcMediaInterface: posts JSON-RPC 2.0 requests to http://host:port/jsonrpc with basic auth
+// XbmcMediaInterface: posts JSON-RPC 2.0 requests to http://host:port/jsonrpc with basic auth
 // and maps the "result" of each reply onto the types in Types.cs with Newtonsoft.Json.
 using System;
 using System.IO;

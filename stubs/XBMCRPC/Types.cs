@@ -1,5 +1,5 @@
 // Stand-in for the XBMCRPC client library: the Kodi JSON-RPC request and reply types that
-// 004_XbmcMediaInterface uses. Member names are Kodi's JSON names; enum values are sent as their names.
+// XbmcMediaInterface uses. Member names are Kodi's JSON names; enum values are sent as their names.
 namespace XBMCRPC.Application.Property
 {
     public enum Name { name, version }

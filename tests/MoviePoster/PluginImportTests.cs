@@ -25,7 +25,7 @@ namespace Tests.MoviePoster
         public void PluginsInThePluginsFolderAreLoadedAndTheActiveOnesStarted()
         {
             var bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            string built = Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "008_MoviePoster", "bin", bin.Parent.Name, bin.Name, "Plugins");
+            string built = Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "MoviePoster", "bin", bin.Parent.Name, bin.Name, "Plugins");
             Assert.Equal(new[] { "ManualNowPlayingMediaInterface", "PlexMediaInterface", "XbmcMediaInterface" }, Directory.GetDirectories(built).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Contains(Path.Combine(built, "PlexMediaInterface", "JimBobBennett.RestAndRelaxForPlex.dll"), Directory.GetFiles(built, "*", SearchOption.AllDirectories));
             Assert.Empty(Directory.GetFiles(built, "MoviePosterCommon.*", SearchOption.AllDirectories));

@@ -16,7 +16,7 @@ namespace Tests.MoviePoster
         public void StartupPageIsCompiledWhereAppXamlLooksForIt()
         {
             var bin = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
-            XDocument app = XDocument.Load(Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "008_MoviePoster", "src", "App.xaml"));
+            XDocument app = XDocument.Load(Path.Combine(bin.Parent.Parent.Parent.Parent.FullName, "MoviePoster", "src", "App.xaml"));
             string startup = (string)app.Root.Attribute("StartupUri");
 
             var pages = new List<string>();
