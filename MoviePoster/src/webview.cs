@@ -524,7 +524,7 @@ namespace MoviePoster
                     g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                     g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
 
-                    g.DrawString(displayid.ToString(), new Font("Tahoma", (float)500), Brushes.White, rectf);
+                    g.DrawString(displayid.ToString(), new Font("Tahoma", 500), Brushes.White, rectf);
                     g.Flush();
                     g.Dispose();
                     PosterDisplayObject poster = new PosterDisplayObject();

@@ -144,7 +144,7 @@ namespace XbmcMediaInterface
                 }
                 catch
                 {
-                    pdo.totalTime = (double)0;
+                    pdo.totalTime = 0;
                 }
                 pdo.runtime = (movie.runtime == null) ? "" : movie.runtime;
                 pdo.year = movie.year;
@@ -256,7 +256,7 @@ namespace XbmcMediaInterface
                 }
                 catch
                 {
-                    pdo.totalTime = (double)0;
+                    pdo.totalTime = 0;
                 }
                 pdo.runtime = (movie.runtime == null) ? "" : movie.runtime;
                 pdo.year = movie.year;
@@ -374,7 +374,7 @@ namespace XbmcMediaInterface
                 }
                 catch
                 {
-                    pdo.totalTime = (double)0;
+                    pdo.totalTime = 0;
                 }
 
                 pdo.runtime = (episode.runtime == null) ? "" : episode.runtime;
@@ -484,7 +484,7 @@ namespace XbmcMediaInterface
                 }
                 catch
                 {
-                    pdo.totalTime = (double)0;
+                    pdo.totalTime = 0;
                 }
 
                 // Copied without a null guard, unlike the older episode overload, so runtime can
