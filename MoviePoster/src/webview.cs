@@ -124,7 +124,7 @@ namespace MoviePoster
         void updateConnectionStatus(MediaPlayerInterface.connectionStatusEventArgs e)
         {
             string json = JsonConvert.SerializeObject(e);
-            lock (comandList) comandList.Add("UpdateConnectionStatusJSON(" + json + " )");
+            queueCommand("UpdateConnectionStatusJSON(" + json + " )");
         }
 
         void controller_newPostersReady(object sender, EventArgs e)
@@ -172,7 +172,7 @@ namespace MoviePoster
 
             string json = JsonConvert.SerializeObject(p);
 
-            lock (comandList) comandList.Add("UpdatePoster(" + json + ")");
+            queueCommand("UpdatePoster(" + json + ")");
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace MoviePoster
         {
             if (ShowTrilersOnThisDisplay)
             {
-                lock (comandList) comandList.Add("ShowTrailerForCurrent()");
+                queueCommand("ShowTrailerForCurrent()");
             }
         }
 
@@ -225,7 +225,7 @@ namespace MoviePoster
             {
                 // URLs and message text are pasted in raw, with no quotes or escaping, so the page
                 // has to read the argument text as it arrives.
-                lock (comandList) comandList.Add("ShowTrailer(" + trailerUrl + ")");
+                queueCommand("ShowTrailer(" + trailerUrl + ")");
             }
         }
 
@@ -241,30 +241,30 @@ namespace MoviePoster
 
         public void updateLoadingStatus(bool isLoading)
         {
-            lock (comandList) comandList.Add("updateLoadingStatus(" + isLoading.ToString() + ")");
+            queueCommand("updateLoadingStatus(" + isLoading.ToString() + ")");
         }
 
         public void updateDownloadStatus(bool isLoading)
         {
-            lock (comandList) comandList.Add("updateDownloadStatus(" + isLoading.ToString() + ")");
+            queueCommand("updateDownloadStatus(" + isLoading.ToString() + ")");
         }
 
         public void updateRegistrationStatus(string RegistrationText)
         {
             registrationtext = RegistrationText;
-            lock (comandList) comandList.Add("UpdateRegistrationStatus(" + RegistrationText + ")");
+            queueCommand("UpdateRegistrationStatus(" + RegistrationText + ")");
         }
 
         public void updateStatusMessage(string MessageText)
         {
-            lock (comandList) comandList.Add("UpdateStatusMessage(" + MessageText + ")");
+            queueCommand("UpdateStatusMessage(" + MessageText + ")");
         }
 
         public void updateTimeDelegate(double progress, string startTime, string finishTime, bool show)
         {
             TimeJSON time = new TimeJSON(progress, startTime, finishTime, show);
             string json = JsonConvert.SerializeObject(time);
-            lock (comandList) comandList.Add("UpdateTime(" + json + ")"); ;
+            queueCommand("UpdateTime(" + json + ")"); ;
         }
 
         /// <summary>
@@ -294,11 +294,11 @@ namespace MoviePoster
 
                 string json = JsonConvert.SerializeObject(p);
                 clearShowTimes();
-                lock (comandList) comandList.Add("SetRotation(" + rotation + ")");
-                lock (comandList) comandList.Add("UpdatePoster(" + json + ")");
+                queueCommand("SetRotation(" + rotation + ")");
+                queueCommand("UpdatePoster(" + json + ")");
                 if (this.ShowMotionPostersOnThisDisplay && p.ShowMotionPoster && p.motionPosterPath != null && p.motionPosterPath.Length > 3)
                 {
-                    lock (comandList) comandList.Add("ShowMotionPoster(" + json + ")");
+                    queueCommand("ShowMotionPoster(" + json + ")");
                 }
                 // dimmed records what was last sent, so SetDim goes out only when the state
                 // changes. Entering Now Playing dims the display, and any other header undims it
@@ -308,11 +308,11 @@ namespace MoviePoster
                     if (!this.dimmed)
                     {
                         this.dimmed = true;
-                        lock (comandList) comandList.Add(@"SetDim(" + Properties.Settings.Default.fadePercent + ")");
+                        queueCommand(@"SetDim(" + Properties.Settings.Default.fadePercent + ")");
                     }
                 }else if (dimmed)
                 {
-                    lock (comandList) comandList.Add(@"SetDim(0)");
+                    queueCommand(@"SetDim(0)");
                     dimmed = false;
                 }
 
@@ -375,7 +375,7 @@ namespace MoviePoster
 
         public void showUpdateMessage(Registration.UpdateInfo info)
         {
-            lock (comandList) comandList.Add("ShowUpdateMessage(" + info.Version + " " + info.releaseNotes + ")"); ;
+            queueCommand("ShowUpdateMessage(" + info.Version + " " + info.releaseNotes + ")"); ;
         }
 
         public void showRegistrationWindow()
@@ -390,7 +390,7 @@ namespace MoviePoster
 
         public void showMessageBox(string message)
         {
-            lock (comandList) comandList.Add("ShowMessageBox(" + message + ")");
+            queueCommand("ShowMessageBox(" + message + ")");
         }
 
         public void addShowtime(ShowTimeObject showtime)
@@ -402,7 +402,7 @@ namespace MoviePoster
 
         public void clearShowTimes()
         {
-            lock (comandList) comandList.Add("clearShowTimes()"); ;
+            queueCommand("clearShowTimes()"); ;
         }
 
         public void displayShowTimes(List<ShowTimeObject> showtimelist)
@@ -430,7 +430,7 @@ namespace MoviePoster
             }
             ShowTimeListJSON showTimeList = new ShowTimeListJSON(list);
             string json = JsonConvert.SerializeObject(showTimeList);
-            lock (comandList) comandList.Add("displayShowTimes(" + json + ")"); ;
+            queueCommand("displayShowTimes(" + json + ")"); ;
         }
 
         public bool showTrailersOnThisDisplay(bool show)
@@ -447,7 +447,7 @@ namespace MoviePoster
 
         public void show()
         {
-            lock (comandList) comandList.Add("Show()");
+            queueCommand("Show()");
             if (autostartcast)
                 startCast(casttargetname);
 
@@ -496,7 +496,7 @@ namespace MoviePoster
         public void setRotation(int rotation)
         {
             this.rotation = rotation;
-            lock (comandList) comandList.Add("SetRotation(" + rotation + ")");
+            queueCommand("SetRotation(" + rotation + ")");
         }
         public void setAudioDevice(int audiodevice)
         {
@@ -557,7 +557,7 @@ namespace MoviePoster
         }
         public void showWebPage(string url)
         {
-            lock (comandList) comandList.Add("ShowWebPage(" + url + ")");
+            queueCommand("ShowWebPage(" + url + ")");
         }
 
         /// <summary>
@@ -618,6 +618,13 @@ namespace MoviePoster
                 }
             }
             return "http://" + ipaddress + ":" + Properties.Settings.Default.remotePort + "/webview.html?displayid(" + displayid + ")";
+        }
+        /// <summary>
+        /// Commands are queued under the list's lock, as getCurrentCommandList takes them.
+        /// </summary>
+        private void queueCommand(string command)
+        {
+            lock (comandList) comandList.Add(command);
         }
         /// <summary>
         /// The caller gets a copy, and the shared list is then emptied, so each command is handed
@@ -695,7 +702,7 @@ namespace MoviePoster
         /// </summary>
         public void setDisplayDim(decimal dimPercentage, int? dimDuration)
         {
-            lock (comandList) comandList.Add(@"SetDim(" + dimPercentage + @")");
+            queueCommand(@"SetDim(" + dimPercentage + @")");
         }
     }
 
