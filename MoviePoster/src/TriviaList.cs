@@ -92,10 +92,10 @@ namespace MoviePoster
                                 // the spelling of a listed file that matches them ignoring case.
                                 string answerPath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_a" + ext;
                                 string qPath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_q" + ext;
-                                answerPath = strings.FirstOrDefault(s => string.Equals(s, answerPath, StringComparison.OrdinalIgnoreCase)) ?? answerPath;
-                                qPath = strings.FirstOrDefault(s => string.Equals(s, qPath, StringComparison.OrdinalIgnoreCase)) ?? qPath;
+                                answerPath = listedSpelling(strings, answerPath);
+                                qPath = listedSpelling(strings, qPath);
                                 string clue0Path = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_c" + ext;
-                                clue0Path = strings.FirstOrDefault(s => string.Equals(s, clue0Path, StringComparison.OrdinalIgnoreCase)) ?? clue0Path;
+                                clue0Path = listedSpelling(strings, clue0Path);
                                 string answer2Path= withoutExtens.Substring(0, withoutExtens.Length - 2) + "_b" + ext;
                                 
 
@@ -132,7 +132,7 @@ namespace MoviePoster
                                     for (int k = 0; k < stringsCount; k++)
                                     {
                                         string cluePath = withoutExtens.Substring(0, withoutExtens.Length - 2) + "_c" + k + ext;
-                                        cluePath = strings.FirstOrDefault(s => string.Equals(s, cluePath, StringComparison.OrdinalIgnoreCase)) ?? cluePath;
+                                        cluePath = listedSpelling(strings, cluePath);
                                         if (File.Exists(cluePath))
                                         {
                                             if (!clues.Contains(cluePath))
@@ -407,6 +407,14 @@ namespace MoviePoster
                 PosterController.LogWriter.WriteLine("There was an error getting Trivia: " + exc.Message);
             }
             Count = theList.Count;
+        }
+
+        /// <summary>
+        /// The listed file that matches path ignoring case, or path itself when none does.
+        /// </summary>
+        private static string listedSpelling(List<string> files, string path)
+        {
+            return files.FirstOrDefault(s => string.Equals(s, path, StringComparison.OrdinalIgnoreCase)) ?? path;
         }
 
         /// <summary>
