@@ -1392,11 +1392,12 @@ namespace MoviePoster
                 {
                     // The directory is compared as an exact string, so the picked image must sit
                     // directly in the folder above. Until it does, the user is asked again, and
-                    // cancelling the repeated dialog keeps the same file name.
+                    // cancelling the repeated dialog leaves the flag unchanged.
                     while (Path.GetDirectoryName(dialog.FileName) != folder)
                     {
                         System.Windows.MessageBox.Show("Please select image from the theme", "Wrong folder");
-                        dialog.ShowDialog();
+                        if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                            return;
                     }
                     System.IO.FileInfo info = new System.IO.FileInfo(dialog.FileName);
                     // The flag is the file name without its extension: "dts.png" becomes "dts".
@@ -1447,7 +1448,8 @@ namespace MoviePoster
                     while (Path.GetDirectoryName(dialog.FileName) != folder)
                     {
                         System.Windows.MessageBox.Show("Please select image from the theme", "Wrong folder");
-                        dialog.ShowDialog();
+                        if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                            return;
                     }
                     System.IO.FileInfo info = new System.IO.FileInfo(dialog.FileName);
                     // For example, "2.35.png" gives "2.35", because only the last extension is
@@ -1498,7 +1500,8 @@ namespace MoviePoster
                     while (Path.GetDirectoryName(dialog.FileName) != folder)
                     {
                         System.Windows.MessageBox.Show("Please select image from the theme", "Wrong folder");
-                        dialog.ShowDialog();
+                        if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                            return;
                     }
                     System.IO.FileInfo info = new System.IO.FileInfo(dialog.FileName);
                     string shortname = info.Name.Substring(0, info.Name.Length - info.Extension.Length);
@@ -1773,6 +1776,8 @@ namespace MoviePoster
 
         private void deleteDisplayGroupButton_Click(object sender, RoutedEventArgs e)
         {
+            if (DisplayGroupsListBox.SelectedItem == null)
+                return;
             bool displaysFound = false;
             // A group is checked against the displays list, not the tabs, so it counts displays
             // that are not saved yet.
@@ -1844,6 +1849,8 @@ namespace MoviePoster
         /// </summary>
         private void textboxName_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (DisplayGroupsListBox.SelectedItem == null)
+                return;
             ((displayGroupConfig)((ListBoxItem)DisplayGroupsListBox.SelectedItem).Tag).friendlyname = textboxDisplayGroupName.Text;
             ((ListBoxItem)DisplayGroupsListBox.SelectedItem).Content = textboxDisplayGroupName.Text;
         }
