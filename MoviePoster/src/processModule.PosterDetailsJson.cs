@@ -19,7 +19,7 @@ namespace MoviePoster
     {
         private ProcessingResult handleUpdatePosterDetailsJSON(RequestContext context)
         {
-            
+            bool failed = false;
             string updatedataString = "";
             if (context.HttpContext.Stream.CanRead)
             {
@@ -269,11 +269,12 @@ namespace MoviePoster
                 catch (Exception exp)
                 {
                     Console.WriteLine("Error parsing update poster json: " + exp.Message);
+                    failed = true;
                 }
             }
             
-            string json = JsonConvert.SerializeObject("Success");
-            context.Response.Status = HttpStatusCode.OK;
+            string json = JsonConvert.SerializeObject(failed ? "Error" : "Success");
+            context.Response.Status = failed ? HttpStatusCode.BadRequest : HttpStatusCode.OK;
             context.Response.Reason = "";
             context.Response.Connection.Type = ConnectionType.KeepAlive;
             byte[] bresponse = Encoding.UTF8.GetBytes(json);

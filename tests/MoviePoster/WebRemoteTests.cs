@@ -64,6 +64,11 @@ namespace Tests.MoviePoster
                 Assert.Contains("\"displayid\":1", get("/addnewdisplay.json"));
                 Assert.Equal(new[] { 0, 1 }, nfo_tools.getDisplayConfig().Select(d => d.displayid));
                 Assert.Contains("function", get("/remote.js"));
+
+                // A poster update that can't be read is reported, not taken for a saved one.
+                HttpResponseMessage update = web.PostAsync("http://127.0.0.1:" + port + "/updatedetails.json", new StringContent("{\"imdbid\":")).Result;
+                Assert.Equal(HttpStatusCode.BadRequest, update.StatusCode);
+                Assert.Equal("\"Error\"", update.Content.ReadAsStringAsync().Result);
             }
             finally
             {
