@@ -370,7 +370,7 @@ namespace fanartTV
             MovieData myResponse = new MovieData();
             try
             {
-                string url = "https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + this.apiKey + "/";
+                string url = "https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + this.apiKey;
 
                 //Transport Layer Security(TLS) 1.2.
                 System.Net.ServicePointManager.Expect100Continue = true;

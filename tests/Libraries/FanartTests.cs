@@ -18,7 +18,7 @@ namespace Tests.Libraries
 
         MovieData Movie(string imdbid, string json, string language, bool getall)
         {
-            web.Answer("https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + Key + "/", json);
+            web.Answer("https://webservice.fanart.tv/v3/movies/" + imdbid + "?api_key=" + Key, json);
             var call = Task.Run(() => new Client(Key).getMovieData(imdbid, Type.all, Sort.mostPopular, language, getall));
             Assert.True(call.Wait(10000), "getMovieData did not return");
             return call.Result;
