@@ -271,14 +271,16 @@ namespace MoviePoster
             try
             {
                     saveProc.Start();
-                    // Must follow Start. It begins the async reads that raise OutputDataReceived.
+                    // Must follow Start. It begins the async reads that raise OutputDataReceived,
+                    // and drains stderr so the tool never blocks on a full pipe.
                     saveProc.BeginOutputReadLine();
+                    saveProc.BeginErrorReadLine();
 
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("Error opening stream - " + e.Message);
-                    saveProc.Kill();
+                    try { saveProc.Kill(); } catch { }
                     return false;
                 }
             

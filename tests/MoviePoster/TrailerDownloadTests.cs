@@ -49,6 +49,7 @@ namespace Tests.MoviePoster
                 + "f=$(printf '%s' \"$2\" | sed 's/%(id)s/LjLamj/; s/%(resolution)s/1280x720/; s/%(ext)s/mp4/')\n"
                 + "case \"$*\" in *--get-filename*) echo \"$f\"; exit 0;; esac\n"
                 + "printf '%s\\n' \"$@\" END >> \"" + log + "\"\n"
+                + "yes 'WARNING: retrying' | head -n 20000 >&2\n"
                 + "case \"$*\" in *res:1080*) exit 1;; esac\n"
                 + "touch \"$f\"\n");
             Process.Start("chmod", "+x \"" + tool + "\"").WaitForExit();
@@ -69,6 +70,14 @@ namespace Tests.MoviePoster
             Assert.True(File.Exists(Path.Combine(Movies, "tt0078748-Alien", "tt0078748-Alien-LjLamj-[1280x720]-trailer.mp4")));
             Assert.True(nfo_tools.hasLocalTrailer("tt0078748"));
             Assert.Contains("\"trailersaved\"", messages.queue.Single().message);
+        }
+
+        [Fact]
+        public void WithoutTheToolNoDownloadStarts()
+        {
+            PosterController.mPlayerLocation = Root;
+            var fmt = (YouTubeFmt)Call("YouTubeFormats", "getFormatFromCode", 41080);
+            Assert.False(new TrailerDownloader().SaveYouTubeStream("http://www.youtube.com/v/LjLamj-b0I8", Path.Combine(Root, "trailer.mp4"), fmt, ""));
         }
     }
 }
