@@ -591,7 +591,7 @@ namespace MoviePoster
         /// <summary>
         /// Returns a list of movies, based in the media player, with identification for source, next showing, nowplaying, or other lists
         /// </summary>
-        /// <param name="cache">Should the information for the movie be cached</param> 
+        /// <param name="cache">Not read: the active plug-ins' library lists are taken as they are</param> 
         /// <returns>List containing the posterlistobjects</returns>
         public List<posterListObject> getNewPostersListFromMediaPlayerPlugin(bool cache)
         {
@@ -601,7 +601,8 @@ namespace MoviePoster
                 OnGettingNewPosters(new EventArgs());
                 LogWriter.WriteLine("Getting New Poster List From Media Player Plugin");
 
-                foreach (posterListObject cptvobj in getCouchPotatoMoviesList(cache))
+                foreach (MediaPlayerInterface.MediaPlayerInterface.IMediaPlayerInterface plugin in activePlugins.Where(p => p.getlistfromlibrary()))
+                foreach (posterListObject cptvobj in plugin.getPosterLibrary())
                 {
                     if (!newMovieslist.Contains(cptvobj))
                     {

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading;
 using MediaPlayerInterface;
+using MediaPlayerInterface.MediaPlayerInterface;
+using MoviePoster;
 using MoviePosterCommon;
 using Newtonsoft.Json.Linq;
 using Tests.Support;
@@ -141,6 +145,12 @@ namespace Tests.Kodi
             Assert.Equal(new[] { "tt0078748", "tt0088846" }, posters.Select(p => p.posterid));
             Assert.Equal(new[] { "Alien", "Brazil" }, posters.Select(p => p.title));
             Assert.All(posters, p => Assert.Equal("Plugin_KODI", p.source));
+
+            // The host's poster list from its media player plug-ins.
+            var host = (PosterController)FormatterServices.GetUninitializedObject(typeof(PosterController));
+            host.activePlugins = new List<IMediaPlayerInterface> { plugin };
+            PosterController.LogWriter = PosterController.LogWriter ?? new Log.LogWriter(false, false);
+            Assert.Equal(new[] { "tt0078748", "tt0088846" }, host.getNewPostersListFromMediaPlayerPlugin(false).Select(p => p.posterid));
         }
 
         [Fact]
