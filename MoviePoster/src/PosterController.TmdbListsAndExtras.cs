@@ -494,11 +494,12 @@ namespace MoviePoster
                 { }
                 try
                 {
-                    nfoDisplay.fanartImage = ImageGetter.GetBitmapFromImage(ImageGetter.FixedSize(img, fanartHeight, fanartWidth, null));
+                    nfoDisplay.fanartImage = ImageGetter.GetBitmapFromImage(ImageGetter.FixedSize(img, fanartWidth, fanartHeight, null));
                     nfoDisplay.fanartImage.Freeze();
                 }
                 catch
                 { }
+                img.Dispose();
                 nfoDisplay.thumbnail = location;
                 // Turns the file path into a "custom/..." path with forward slashes, e.g.
                 // customCacheLocation "C:\cache" and file "C:\cache\x\a.jpg" give
@@ -617,11 +618,12 @@ namespace MoviePoster
                 { }
                 try
                 {
-                    nfoDisplay.fanartImage = ImageGetter.GetBitmapFromImage(ImageGetter.FixedSize(img, fanartHeight, fanartWidth, null));
+                    nfoDisplay.fanartImage = ImageGetter.GetBitmapFromImage(ImageGetter.FixedSize(img, fanartWidth, fanartHeight, null));
                     nfoDisplay.fanartImage.Freeze();
                 }
                 catch
                 { }
+                img.Dispose();
                 // Unlike the overload that takes a location, only fanartPathList gets the image,
                 // and posterPathList is left as the nfo gave it.
                 if (nfoDisplay.fanartPathList == null)
