@@ -1239,7 +1239,9 @@ namespace MoviePoster
             // call loads the file again.
             if (Logo == null || LogoPath != System.IO.Path.Combine(path, "Home.jpg") || Logo.Height < 10)
             {
-                // Stays a 1x1 placeholder when no file is found or loading fails.
+                // Stays a 1x1 placeholder when no file is found or loading fails. The image
+                // before it is released, with the file it holds open.
+                Logo?.Dispose();
                 Logo = new System.Drawing.Bitmap(1, 1);
 
                 try
