@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using MoviePoster;
@@ -47,6 +49,49 @@ namespace Tests.MoviePoster
             Assert.Single(Directory.GetDirectories(Movies, "tt0119094-*"));
             Assert.Equal("Who is who?", nfo_tools.getPosterDisplayObjectFromCache("tt0119094", false).tagline);
             Assert.Null(nfo_tools.getPosterDisplayObjectFromCache("tt0000001", false).imdbid);
+
+            // A rating set from the web remote is the one read back after a later save.
+            nfo_tools.setRating("tt0119094", 3);
+            second.userRating = 5;
+            nfo_tools.updateNFO(second);
+            Assert.Equal(5.0, nfo_tools.getPosterDisplayObjectFromCache("tt0119094", false).userRating);
+        }
+
+        [Fact]
+        public void ARandomPosterSkipsListedTitlesAndGivesUpWhenAllAreListed()
+        {
+            save("tt0078748", "Alien");
+            save("tt0090605", "Aliens");
+            Assert.Equal("tt0090605", nfo_tools.getPosterDisplayObjectFromCache(new List<string> { "tt0078748" }).imdbid);
+            Assert.Null(nfo_tools.getPosterDisplayObjectFromCache(new List<string> { "tt0078748", "tt0090605" }).imdbid);
+        }
+
+        [Fact]
+        public void TheTheatreLogoLoadedAgainReleasesTheOneBefore()
+        {
+            string file = Path.Combine(Root, "home.png");
+            using (var image = new Bitmap(20, 20))
+                image.Save(file, ImageFormat.Png);
+            Settings["userPosterFile"] = file;   // the user poster file is read again on each call
+            Image first = ImageGetter.getTheaterLogo("Default");
+            Assert.Equal(20, first.Height);
+            Assert.Equal(20, ImageGetter.getTheaterLogo("Default").Height);
+            Assert.Throws<ArgumentException>(() => first.Height);
+        }
+
+        [Fact]
+        public void DeletingSkipsProtectedTitlesAndIdsWithoutOneFolder()
+        {
+            var alien = save("tt0078748", "Alien");
+            alien.isprotected = true;
+            nfo_tools.updateNFO(alien);
+            save("tt0090605", "Aliens");
+            var messages = new FixedSizedQueue<statusMessage>(15);
+
+            nfo_tools.deleteFromCache(messages, new[] { "tt0078748", "tt0000001", "tt0090605" });
+
+            Assert.Equal(new[] { "tt0078748" }, nfo_tools.getPosterDisplayListFromCache().Select(p => p.posterid));
+            Assert.Equal(new[] { "deleteprotected", "deleted" }, messages.queue.Select(m => m.message.Split('"')[3]));
         }
 
         [Fact]

@@ -48,11 +48,8 @@ namespace PosterUtilities
                 doc.Load(nfoFile);
                 XmlNode MovieNode = doc.SelectSingleNode("movie");
 
-                // A new <userRating> is appended on every call. ImportPosterDisplayObject reads
-                // elements in order, so the last one wins.
-                XmlNode userRatingNode = doc.CreateNode(XmlNodeType.Element, "userRating", null);
-                userRatingNode.InnerText = rating.ToString();
-                MovieNode.AppendChild(userRatingNode);
+                // The one <userRating> is set in place, as updateNFO sets it.
+                updateNfoField(doc, MovieNode, "userRating", rating.ToString());
                 doc.Save(nfoFile);
             }
         }
@@ -1240,9 +1237,10 @@ namespace PosterUtilities
                 string delete = "";
                 foreach (string id in imdbids)
                 {
+                    delete = "";
                     string[] s = Directory.GetDirectories(MoviePoster.locations.movieCacheLocation, id + "-*");
-                    // A folder is chosen only when exactly one folder matches. Otherwise delete
-                    // keeps the previous id's folder, and that folder is checked again.
+                    // A folder is chosen only when exactly one folder matches. Otherwise nothing
+                    // is deleted for this id.
                     if (s.Length == 1)
                     {
                         delete = (string)s.GetValue(0);
@@ -3247,7 +3245,7 @@ namespace PosterUtilities
             try
             {
                 Random r = new Random();
-                string[] a = Directory.GetFiles(MoviePoster.locations.movieCacheLocation, "*.nfo", SearchOption.AllDirectories);
+                string[] a = Directory.GetFiles(MoviePoster.locations.movieCacheLocation, "*.nfo", SearchOption.AllDirectories).Where(f => !b.Contains(Path.GetFileNameWithoutExtension(f))).ToArray();
                 // An empty cache gives Next(0) = 0. That is allowed here because a[i] is only read
                 // when a.Length > 0.
                 int i = r.Next(a.Length);
@@ -3260,9 +3258,10 @@ namespace PosterUtilities
                     if (!passesFilterCheck(p) || (b.Contains(p.imdbid)))
                     {
                         MoviePoster.PosterController.LogWriter.WriteLine("Retrieved PosterDisplayObject: '" + p.title + "' from cache with non allowed rating: " + p.mpaaRating + " or genre: " + p.genre);
-                        // A rejected pick is retried by recursion with no limit. If every cached
-                        // title is filtered out or listed in b, the recursion never ends.
-                        p = getPosterDisplayObjectFromCache(b);
+                        // A rejected pick is retried by recursion with that title listed too, so
+                        // once every cached title is filtered out or listed the placeholder below
+                        // is returned.
+                        p = getPosterDisplayObjectFromCache(b.Concat(new[] { Path.GetFileNameWithoutExtension(a[i]) }).ToList());
                     }
                 }
                 else
